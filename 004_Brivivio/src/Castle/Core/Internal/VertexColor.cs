@@ -1,0 +1,13 @@
+namespace Castle.Core.Internal
+{
+    internal enum VertexColor
+    {
+        /// <summary>
+        /// NotInThisSet is the zero member, so a default color is NotInThisSet.
+        /// </summary>
+        NotInThisSet,
+        White,
+        Gray,
+        Black
+    }
+}
