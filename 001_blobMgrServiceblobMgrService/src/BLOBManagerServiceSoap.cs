@@ -4,21 +4,21 @@ namespace blobMgrService.blobMgrService {
     public interface BLOBManagerServiceSoap {
         
         [System.ServiceModel.OperationContractAttribute(Action="http://localhost/HelloWorld", ReplyAction="*")]
-        blobMgrService.blobMgrService.HelloWorldResponse HelloWorld(blobMgrService.blobMgrService.HelloWorldRequest request);
+        global::blobMgrService.blobMgrService.HelloWorldResponse HelloWorld(global::blobMgrService.blobMgrService.HelloWorldRequest request);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://localhost/saveBLOB", ReplyAction="*")]
-        blobMgrService.blobMgrService.saveBLOBResponse saveBLOB(blobMgrService.blobMgrService.saveBLOBRequest request);
+        global::blobMgrService.blobMgrService.saveBLOBResponse saveBLOB(global::blobMgrService.blobMgrService.saveBLOBRequest request);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://localhost/getBLOBLen", ReplyAction="*")]
-        blobMgrService.blobMgrService.getBLOBLenResponse getBLOBLen(blobMgrService.blobMgrService.getBLOBLenRequest request);
+        global::blobMgrService.blobMgrService.getBLOBLenResponse getBLOBLen(global::blobMgrService.blobMgrService.getBLOBLenRequest request);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://localhost/getBLOB", ReplyAction="*")]
-        blobMgrService.blobMgrService.getBLOBResponse getBLOB(blobMgrService.blobMgrService.getBLOBRequest request);
+        global::blobMgrService.blobMgrService.getBLOBResponse getBLOB(global::blobMgrService.blobMgrService.getBLOBRequest request);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://localhost/getBLOBData", ReplyAction="*")]
-        blobMgrService.blobMgrService.getBLOBDataResponse getBLOBData(blobMgrService.blobMgrService.getBLOBDataRequest request);
+        global::blobMgrService.blobMgrService.getBLOBDataResponse getBLOBData(global::blobMgrService.blobMgrService.getBLOBDataRequest request);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://localhost/delete", ReplyAction="*")]
-        blobMgrService.blobMgrService.deleteResponse delete(blobMgrService.blobMgrService.deleteRequest request);
+        global::blobMgrService.blobMgrService.deleteResponse delete(global::blobMgrService.blobMgrService.deleteRequest request);
     }
 }
