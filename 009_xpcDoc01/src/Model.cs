@@ -225,7 +225,7 @@ namespace xpcDoc01
 			if ( !theWorkPath.EndsWith( @"\" ) ) theWorkPath += @"\";
 			if ( !theOutputPath.EndsWith( @"\" ) ) theOutputPath += @"\";
 			if ( !Directory.Exists( theOutputPath ) )
-				xpOSFiles.CreateDir( theOutputPath );
+				Brivivio.foundation.sydanoOSFiles.createDir( theOutputPath );
 			DateTime theRunStart = DateTime.Now;
 			TDocumenter theDoc = new TDocumenter( theWorkPath, theOutputPath );
 			theDoc.DoYourThing( true );

@@ -217,7 +217,7 @@ namespace xpcDoc01
 			if (aMacro.StartsWith("Ent:"))
 			{
 				parts = aMacro.Split(':');
-				TEntity ent = this.Classes[parts[1]] as TEntity;
+				TEntity ent = this.ClassesByName[parts[1]] as TEntity;
 				if (ent != null)
 					return String.Format(@"<a href='{0}.htm'>{1}</a>", ent.ModelID, ent.Name);
 				else
