@@ -197,7 +197,7 @@ namespace Brivivio.DAL
 			sydanoAppCfg.logSysInfo("CxFileName: " + aFullFileName);
 			
 			if (!connStr.ToLower().StartsWith("dbms="))
-				connStr = sydanoCrypt.decypherStr(connStr);
+				connStr = sydanoCipher.decypherStr(connStr);
 			return connStr;
         }
 

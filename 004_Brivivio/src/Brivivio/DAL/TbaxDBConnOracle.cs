@@ -34,6 +34,22 @@ namespace Brivivio.DAL
 			return "NVL(" + aFieldName + ", " + aDefaultVal + ")";
 		}
 
+		public override void copyDataFromTableToTable(string aSourceFields, string aSourceTable,
+			string aSourcePKColFieldName, string aSourceWHERECondition, string aTargetFields,
+			string aTargetTable, string aTargetPKColFieldName) {
+			// The target key goes on after the target's current count of rows, as in SQL Server's.
+			int maxId = getTotalRowsOfTable(aTargetTable);
+			string sql = @"
+ INSERT INTO " + aTargetTable + " (" + aTargetPKColFieldName + ", " + aTargetFields + @")
+ SELECT
+      " + maxId + @" + ROW_NUMBER() OVER (ORDER BY " + aSourcePKColFieldName + @")
+     ," + aSourceFields + @"
+ FROM " + aSourceTable + @"
+" + aSourceWHERECondition;
+
+			execSQL(sql);
+		}
+
 		public override string getFuncGETDATE() {
 			return "SYSDATE";
 		}

@@ -502,7 +502,7 @@ namespace Brivivio.foundation {
                 return;
             // Default becomes LogFile on first use; this sets up the engine with the default log
             // path.
-            if ( logMethod == LogMethod.Default )
+            if ( logMethod == LogMethod.NotSet )
                 setLogMethod(LogMethod.LogFile);
             
             if (showMessagesInConsole && aTypeOfInfo != "Con")

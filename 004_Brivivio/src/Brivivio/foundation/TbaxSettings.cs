@@ -93,14 +93,14 @@ namespace Brivivio.foundation
 				if (fileLines[i].IndexOf(cCipherPrefix, StringComparison.InvariantCultureIgnoreCase) > -1)
 				{
 					string[] vals = fileLines[i].Split('=');
-					if (!sydanoCrypt.isStrChipered(vals[1]))
+					if (!sydanoCipher.isStrChipered(vals[1]))
 					{
 						// Uses the text after the first "=" so values containing "=" are ciphered
 						// whole, while vals[1] stops at the next "=".
 						int posIgual = fileLines[i].IndexOf("=");
 						string val = fileLines[i].Substring(posIgual + 1);
 
-						fileLines[i] = vals[0] + "=" + sydanoCrypt.cipherStr(val);
+						fileLines[i] = vals[0] + "=" + sydanoCipher.cipherStr(val);
 						hubocambios = true;
 					}
 				}
@@ -266,9 +266,9 @@ namespace Brivivio.foundation
 
 		private string parseValue(string aVal)
 		{
-			if (sydanoCrypt.isStrChipered(aVal))
+			if (sydanoCipher.isStrChipered(aVal))
 			{
-				aVal = sydanoCrypt.decypherStr(aVal);
+				aVal = sydanoCipher.decypherStr(aVal);
 			}
 
 			int idx = aVal.IndexOf('(');
@@ -357,7 +357,7 @@ namespace Brivivio.foundation
 			{
 				try
 				{
-					varVal = aVariableName + "=" + sydanoCrypt.cipherStr(aValue);
+					varVal = aVariableName + "=" + sydanoCipher.cipherStr(aValue);
 				}
 				catch (Exception e)
 				{

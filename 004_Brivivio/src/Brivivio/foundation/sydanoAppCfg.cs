@@ -213,10 +213,10 @@ namespace Brivivio.foundation {
             onSaveLogMsgs = aOnSaveLogMsgs;
             // The crypto helper reports through this class's logger, so the logger callbacks are
             // wired before its first use.
-            sydanoCrypt.setLogMethods(logInfoInternal, logErrorInternal, getKindOfApp, flusLog);
+            sydanoCipher.setLogMethods(logInfoInternal, logErrorInternal, getKindOfApp, flusLog);
             // A throwaway encryption runs in the background. Its result is discarded, and any
             // setup work inside the crypto helper is done off the startup thread.
-            sydanoParallel.runTask(() => { sydanoCrypt.cipherStr("dummy"); });
+            sydanoParallel.runTask(() => { sydanoCipher.cipherStr("dummy"); });
             // Settings load after the paths because loadSettings builds file names from
             // pathSettings, pathConfigLocal and pathLogs.
             loadSettings();

@@ -6,6 +6,24 @@ namespace Brivivio.foundation {
 
 
 	public class sydanoCipher {
+		static DLogInfo logInfo, logError;
+		static DGetKindOfApp getKindOfApp;
+		static DFlushLog flushLog;
+		static bool keysLoadedLogged;
+
+		/// <summary> The cipher logs through these (set by sydanoAppCfg at start-up).</summary>
+		public static void setLogMethods(DLogInfo aLogInfo, DLogInfo aLogError, DGetKindOfApp aGetKindOfApp, DFlushLog aFlushLog) {
+			logInfo = aLogInfo;
+			logError = aLogError;
+			getKindOfApp = aGetKindOfApp;
+			flushLog = aFlushLog;
+		}
+
+		static void logKeysLoaded() {
+			if (keysLoadedLogged) return;
+			keysLoadedLogged = true;
+			logInfo?.Invoke(sydanoDefaults.logCipherKeysLoaded);
+		}
 
 		static SymmetricAlgorithm getCryptoProvider(string aCryptoAlgorithm) {
 			SymmetricAlgorithm alg = null;
@@ -96,6 +114,7 @@ namespace Brivivio.foundation {
 		public static string cypherStr(string aString) { return doCipherStr(aString); }
 		/// <summary> Encipher with complex encoration with diferent keys every time.</summary>
 		private static string doCipherStr(string aString) {
+			logKeysLoaded();
 			// Seleccionar entre las claves del array en forma aleatoria.
 			RandomNumberGenerator frnd = RandomNumberGenerator.Create();
 			int keyNro = nextRandom(frnd, 0, keysData.Length - 1);
@@ -146,8 +165,12 @@ namespace Brivivio.foundation {
 		/// <summary> Decipher the string ciphered with the method cipherStr.<br/> 
 			/// Throw an exception if the aString or key are not the same as those used to encipher.</summary>
 		private static string doDecipherStr(string aString) {
+			logKeysLoaded();
 			string first = getUntil(aString, ":");
-			if (first != "BXC05.00.00.00") return aString;
+			if (first != "BXC05.00.00.00") {
+				logError?.Invoke(string.Format(sydanoDefaults.errStringNotChiperWithSYDANO, aString));
+				return aString;
+			}
 			aString = aString.Remove(0, aString.IndexOf(':') + 1);
 			int keyNro = Convert.ToInt32(aString.Substring(5, 2));
 			int initPosK1 = Convert.ToInt32(aString.Substring(9, 2));

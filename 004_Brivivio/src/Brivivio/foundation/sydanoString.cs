@@ -725,7 +725,7 @@ namespace Brivivio.foundation
 			return aTbl.Rows.OfType<DataRow>().Select(aFormatFunc).ToArray();
 		}
 
-		public static bool IsNullOrEmptyOrUndefined(string aStr)
+		public static bool IsNullOrEmptyOrUndefined(this string aStr)
 		{
 			return string.IsNullOrEmpty(aStr) || (string.Compare(aStr, "undefined", StringComparison.InvariantCultureIgnoreCase) == 0);
 		}

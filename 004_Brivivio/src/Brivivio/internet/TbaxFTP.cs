@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using System.Net.FtpClient;
+using FluentFTP;
 using System.Net.Security;
 using Brivivio.foundation;
 
