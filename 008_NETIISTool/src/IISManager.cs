@@ -476,8 +476,7 @@ public class IISManager
         
         foreach (String s in aNodes)
         {
-            // Write adds no newline, so the entries come out run together on the console.
-            Console.Write(s);
+            Console.WriteLine(s);
         }
         return aNodes;
     }
