@@ -1082,7 +1082,7 @@ namespace Brivivio.BusinessMetaObjects
             }
             else if (SmartType == TiSmartType.Tag)
             {
-                if (!Foundation.xpApp.IsTesting && TheClass.DraftMode && TheClass.CurrentOperation == TiObjOperation.Insert)
+                if (!Foundation.xpApp.IsTesting && TheClass.DraftMode && TheClass.CurrentOperation == TiOperation.Inserting)
                     return -55000;
 
                 if (aAsString == "")

@@ -11,7 +11,6 @@ namespace Brivivio.BusinessMetaObjects
 	using Brivivio.DAL;
 	using Brivivio.Foundation;
 	using ICSharpCode.SharpZipLib.Zip;
-    using Brivivio.pdfWriter;                                            
     using FlexCel.Core;
     using FlexCel.Report;
 

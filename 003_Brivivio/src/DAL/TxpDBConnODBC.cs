@@ -1,7 +1,7 @@
 using System;
 
 using System.Data;
-using Microsoft.Data.Odbc;
+using System.Data.Odbc;
 
 using Brivivio.Foundation;
 using Brivivio.BusinessMetaObjects;
@@ -363,7 +363,7 @@ namespace Brivivio.DAL
                 // sent as "2020-03-05 14:07:00".
                 if (aValue is DateTime)
                 {
-                    Param.OdbcType = Microsoft.Data.Odbc.OdbcType.VarChar;
+                    Param.OdbcType = System.Data.Odbc.OdbcType.VarChar;
                     Param.Size = 30;
                     Param.Value = ((DateTime)aValue).ToString("yyyy-MM-dd HH:mm:ss");
                 }

@@ -243,7 +243,7 @@ namespace Brivivio.Foundation
 						sb.Append("\n");
 					}
 					
-					DBConnection conn = xpApp.GetMainDBConnection();
+					Brivivio.DAL.TxpDBConnection conn = xpApp.GetMainDBConnection();
 					conn.ExecSQL(sb.ToString());
 				}
 				catch(Exception e)

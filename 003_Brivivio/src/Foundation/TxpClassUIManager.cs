@@ -241,7 +241,7 @@ namespace Brivivio.Foundation
 			// es el inicial
 			if(TheClass.IsMasterInGUI)
 			{
-				if((TheClass.Master != null) && (OpW != null) && (OpW.Kind != TxpOpWKind.Initial))
+				if((TheClass.Master != null) && (OpW != null) && (OpW.Kind != TiOpW.OneLevelView))
 				{
 					script.Append("  fxpTheVisualControl.priorLevelPath = '" + OpW.NameForCode + 
 						"/f" + TheClass.Master.NameForCode + ".aspx';\n");
@@ -253,7 +253,7 @@ namespace Brivivio.Foundation
 				// is not the Initial:
 				if(TheClass.HasDetails)
 				{
-					if((OpW != null) && (OpW.Kind != TxpOpWKind.Initial))
+					if((OpW != null) && (OpW.Kind != TiOpW.OneLevelView))
 					{
 						script.Append("  fxpTheVisualControl.nextLevelPath = '" + OpW.NameForCode + 
 							"/f" + TheClass.NameForCode + ".aspx';\n");
@@ -352,7 +352,7 @@ namespace Brivivio.Foundation
 			{
 				if((TheClass.Master != null))
 				{
-					if((OpW != null) && (OpW.Kind != TxpOpWKind.Initial))
+					if((OpW != null) && (OpW.Kind != TiOpW.OneLevelView))
 					{
 						if(OpW.FromPrevLevel)
 						{
@@ -366,7 +366,7 @@ namespace Brivivio.Foundation
 			{
 				if((TheClass.HasDetails))
 				{
-					if((OpW != null) && (OpW.Kind != TxpOpWKind.Initial))
+					if((OpW != null) && (OpW.Kind != TiOpW.OneLevelView))
 					{
 						ToolBar.AddSeparator("NextLevel");
 						ToolBar.AddCommand("cmdNextLevel","icoForward.gif","");

@@ -114,7 +114,7 @@ namespace Brivivio.Foundation
 			else
 			{
 				// Password Obsolete. Redirect to "Modify Password".
-				if ((!xpApp.IsWindowsAuthentication) && (TheUser.IsPwdExpired) && (xpApp.LoginOption != TiLoginOptions.None))
+				if ((!xpApp.IsWindowsAuthentication) && (TheUser.IsPwdExpired) && (xpApp.LoginOption != TiLoginOptions.NoAuthentication))
 				{
 					useCase = "MyData.aspx?pwdcad=1";
 				}

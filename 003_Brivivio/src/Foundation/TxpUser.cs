@@ -6,7 +6,7 @@ namespace Brivivio.Foundation
   using System.Xml;
   using System.Web;
   using System.Web.Security;
-  using Microsoft.Data.Odbc;
+  using System.Data.Odbc;
   using System.Security.Principal;
   using System.Globalization;
   using System.Reflection;
@@ -89,7 +89,7 @@ namespace Brivivio.Foundation
         if (!Directory.Exists(this.PathConfig)) {
           this.FullPermissionLogin.ImpersonateNow();
           try {
-            xpOSFiles.CreateDir(this.PathConfig);
+            Brivivio.foundation.sydanoOSFiles.createDir(this.PathConfig);
           }
           finally {
             this.FullPermissionLogin.Undo();
@@ -98,7 +98,7 @@ namespace Brivivio.Foundation
         if (!Directory.Exists(this.PathTempForWebAccess)) {
           this.FullPermissionLogin.ImpersonateNow();
           try {
-            xpOSFiles.CreateDir(this.PathTempForWebAccess);
+            Brivivio.foundation.sydanoOSFiles.createDir(this.PathTempForWebAccess);
           }
           finally {
             this.FullPermissionLogin.Undo();
@@ -211,7 +211,7 @@ namespace Brivivio.Foundation
 
     public bool GetBoolDirectiveVal(string aDirectiveName) {
       // si no esta habilitada la validacion en directivas devolver true por default
-      if (xpApp.LoginOption == TiLoginOptions.NoLoginRequired)
+      if (xpApp.LoginOption == TiLoginOptions.NoAuthentication)
         return true;
 
 			object aObj = this.Directives[aDirectiveName];
@@ -413,7 +413,7 @@ namespace Brivivio.Foundation
 
       if (Enabled == false) {
         LogError(GetResString("InvalidUser"));
-        xpEventLog.LogLoginEvent(this, TxpDefs.SystemEvents.UserInvalid);
+        xpEventLog.LogLoginEvent(this, xpEventLog.cIdxEvLoginWrongUser);
         return false;
       }
 
@@ -508,7 +508,7 @@ namespace Brivivio.Foundation
           }
 
           LogError(GetResString("InvalidUser"));
-          xpEventLog.LogLoginEvent(this, TxpDefs.SystemEvents.UserInvalid);
+          xpEventLog.LogLoginEvent(this, xpEventLog.cIdxEvLoginWrongUser);
           return false;
         }
         finally {
@@ -540,7 +540,7 @@ namespace Brivivio.Foundation
         }
 
         LogError(GetResString("InvalidUser"));
-        xpEventLog.LogLoginEvent(this, TxpDefs.SystemEvents.UserInvalid);
+        xpEventLog.LogLoginEvent(this, xpEventLog.cIdxEvLoginWrongUser);
         return false;
       } catch (Exception ex) {
         AppLogger.LogError("Error loading user data from db table " + ModelInstance.NameForCode + ":" + ex.Message);
@@ -772,13 +772,13 @@ namespace Brivivio.Foundation
           this.FullPermissionLogin.Undo();
         }
 
-        xpEventLog.LogChangePassword(this, TxpDefs.SystemEvents.UserPwdChanged, this.UID);
+        xpEventLog.LogChangePassword(this, xpEventLog.cIdxEvChangePwdOK, this.UID);
         return true;
       }
       catch (Exception ex) {
         AppLogger.LogError(ex.Message);
         AppLogger.LogInfo(this.GetResString("ShowInternalSystemErrorMsg", "60"));
-        xpEventLog.LogChangePassword(this, TxpDefs.SystemEvents.UserPwdChangeErr, ex.Message);
+        xpEventLog.LogChangePassword(this, xpEventLog.cIdxEvChangePwdErr, ex.Message);
         return false;
       }
     }
@@ -837,7 +837,7 @@ namespace Brivivio.Foundation
 
         if (!this.AppLogger.InErrorState) {
           LogInfo(this.GetResString("InvalidPassword"));
-          xpEventLog.LogLoginEvent(this, TxpDefs.SystemEvents.WrongPassword);
+          xpEventLog.LogLoginEvent(this, xpEventLog.cIdxEvLoginWrongPwd);
         }
 
         return false;
@@ -1299,7 +1299,7 @@ namespace Brivivio.Foundation
     }
 
     public void SetPathClientScripts() {
-      if (xpApp.DirToLoadClientScripts == TxpDefs.SearchScriptsDirOptions.xpExtrasDir) {
+      if (xpApp.DirToLoadClientScripts == TiDirToLoadCS.Local) {
         this.PathClientScriptsVirtual = xpApp.PathClientScriptsVirtual;
       }
       else {
@@ -1343,14 +1343,14 @@ namespace Brivivio.Foundation
               }
               this.email = aNewEMail;
               AppLogger.LogInfo("User data changed on XML OK");
-              xpEventLog.LogChangeEMail(this, TxpDefs.SystemEvents.UserEMailChanged, this.UID);
+              xpEventLog.LogChangeEMail(this, xpEventLog.cIdxEvChangeEMailOK, this.UID);
               return true;
             }
           }
         }
       } catch (Exception ex) {
           LogError("User e-mail change ERROR: " + ex.Message);
-          xpEventLog.LogChangeEMail(this, TxpDefs.SystemEvents.UserEMailChangeErr, ex.Message);
+          xpEventLog.LogChangeEMail(this, xpEventLog.cIdxEvChangeEMailErr, ex.Message);
       }
       return false;
     }
@@ -1378,14 +1378,14 @@ namespace Brivivio.Foundation
               aSource[i] = line;
               xpCollectionManager.SaveToFile(this, aSource, f.FullName);
               AppLogger.LogInfo("User data changed on XML OK");
-              xpEventLog.LogChangeEMail(this, TxpDefs.SystemEvents.UserEMailChanged, this.UID);
+              xpEventLog.LogChangeEMail(this, xpEventLog.cIdxEvChangeEMailOK, this.UID);
               return true;
             }
           }
         }
       } catch (Exception ex) {
           LogError("User date change ERROR: " + ex.Message);
-          xpEventLog.LogChangeEMail(this, TxpDefs.SystemEvents.UserEMailChangeErr, ex.Message);
+          xpEventLog.LogChangeEMail(this, xpEventLog.cIdxEvChangeEMailErr, ex.Message);
       }
       return false;
     }
@@ -1435,7 +1435,7 @@ namespace Brivivio.Foundation
 
     public bool IsPwdExpired {
       get {
-        if (((DateTime.Now - this.PWDCreationDate).Days > xpApp.NoOfDaysPwdIsValid) && (xpApp.LoginOption != TiLoginOptions.NoLoginRequired) && !xpApp.IsWindowsAuthentication) {
+        if (((DateTime.Now - this.PWDCreationDate).Days > xpApp.NoOfDaysPwdIsValid) && (xpApp.LoginOption != TiLoginOptions.NoAuthentication) && !xpApp.IsWindowsAuthentication) {
           return true;
         }
         else {

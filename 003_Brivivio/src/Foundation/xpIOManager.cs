@@ -3,7 +3,7 @@ namespace Brivivio.Foundation
     using System;
     using System.IO;
     using System.Security;
-    using Microsoft.Data.Odbc;
+    using System.Data.Odbc;
     using System.Web.UI;
 
     /// <summary>

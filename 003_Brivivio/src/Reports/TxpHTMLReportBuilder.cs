@@ -242,16 +242,16 @@ namespace Brivivio.Reports
                       Directory.CreateDirectory(ReportPathOut);
                   
                   xpString.WriteStringToUTF8File(TextBase,ReportPathToLoadContent);
-                  xpOSFiles.CopyDir(_TemplateDir + "CommonHTMLFiles"
+                  Brivivio.foundation.sydanoOSFiles.copyDir(_TemplateDir + "CommonHTMLFiles"
                       , ReportPathOut + @"\CommonHTMLFiles",true);
                   
-                  xpOSFiles.CopyFiles(_TemplateDir,"*.css",ReportPathOut,true);
-                  xpOSFiles.CopyFiles(_TemplateDir,"*.js",ReportPathOut,true);
-                  xpOSFiles.CopyFiles(_TemplateDir,"*.jpg",ReportPathOut,true);
-                  xpOSFiles.CopyFiles(_TemplateDir,"*.gif",ReportPathOut,true);
-                  xpOSFiles.CopyFiles(_TemplateDir,"*.png",ReportPathOut,true);
+                  Brivivio.foundation.sydanoOSFiles.copyFiles(_TemplateDir,"*.css",ReportPathOut,true);
+                  Brivivio.foundation.sydanoOSFiles.copyFiles(_TemplateDir,"*.js",ReportPathOut,true);
+                  Brivivio.foundation.sydanoOSFiles.copyFiles(_TemplateDir,"*.jpg",ReportPathOut,true);
+                  Brivivio.foundation.sydanoOSFiles.copyFiles(_TemplateDir,"*.gif",ReportPathOut,true);
+                  Brivivio.foundation.sydanoOSFiles.copyFiles(_TemplateDir,"*.png",ReportPathOut,true);
                   if (TheClass != null)
-                        xpOSFiles.CopyDir(xpApp.PathExtras + "reportsFiles"
+                        Brivivio.foundation.sydanoOSFiles.copyDir(xpApp.PathExtras + "reportsFiles"
                                 , xpApp.PathTemporalForWebAccess + "reportsFiles\\", 
                                 false);
               }

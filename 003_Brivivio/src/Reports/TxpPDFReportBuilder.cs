@@ -36,9 +36,9 @@ namespace Brivivio.Reports
 			{
 				
 				//Delete file if already exists
-				xpOSFiles.DeleteFile(fullOut + ".pdf");
-				xpOSFiles.DeleteFile(fullOut + ".html");
-				xpOSFiles.DeleteFile(fullOut + ".book");
+				Brivivio.foundation.sydanoOSFiles.deleteFile(fullOut + ".pdf");
+				Brivivio.foundation.sydanoOSFiles.deleteFile(fullOut + ".html");
+				Brivivio.foundation.sydanoOSFiles.deleteFile(fullOut + ".book");
 
 				//I need to first generates the HTML File (template).
 				xpString.WriteStringToFile(StrTemplate, fullOut + ".html");
@@ -64,15 +64,15 @@ namespace Brivivio.Reports
 			try
 			{
 				//Delete previous temporal files
-				xpOSFiles.DeleteFile(fullOut + ".book");
-				xpOSFiles.DeleteFile(fullOut + ".html");
+				Brivivio.foundation.sydanoOSFiles.deleteFile(fullOut + ".book");
+				Brivivio.foundation.sydanoOSFiles.deleteFile(fullOut + ".html");
 
 
 				//Copy the resulting file.
 				File.Copy(fullOut + ".pdf", PathTemporal + OutFileName + ".pdf", true);
 
 				//Delete temporary file from temporary folder.
-				xpOSFiles.DeleteFile(fullOut + ".pdf");
+				Brivivio.foundation.sydanoOSFiles.deleteFile(fullOut + ".pdf");
 			}
 			finally
 			{
@@ -105,10 +105,10 @@ namespace Brivivio.Reports
 			TheUser.FullPermissionLogin.ImpersonateNow();
 			try
 			{
-				xpOSFiles.DeleteFile(fullOut + ".book");
+				Brivivio.foundation.sydanoOSFiles.deleteFile(fullOut + ".book");
 				// On success the source HTML is deleted, so the caller must not reuse
 				// aHTMLFileName.
-				xpOSFiles.DeleteFile(aHTMLFileName);
+				Brivivio.foundation.sydanoOSFiles.deleteFile(aHTMLFileName);
 			}
 			finally
 			{

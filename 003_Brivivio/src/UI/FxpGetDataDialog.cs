@@ -119,7 +119,7 @@ namespace Brivivio.UI {
 			if (TheUser.FullPermissionLogin.ImpersonateNow()) {
 				try {
 					//create directory
-					xpOSFiles.CreateDir(xpApp.PathCustomDialogs);
+					Brivivio.foundation.sydanoOSFiles.createDir(xpApp.PathCustomDialogs);
 					
 					//create file PathCustomDialogs+aDlgID+".htm"
 					bool IsDebugVersion = xpApp.IsDebugVersion;
