@@ -1,5 +1,5 @@
 // Stand-in for FlexCel (TMS Software's commercial .xls library, not served here). It holds the
-// members 003 calls: ExcelFile / XlsFile (new, NewFile, SetCellValue, Open, Save) for
+// members 003 calls: ExcelFile / XlsFile (new, SetCellValue, Open, Save) for
 // TxpReportFlexcel and TxpFlexcelReportBuilder. The work is handed on to NPOI's HSSF (.xls).
 using System;
 using System.IO;
@@ -11,7 +11,6 @@ namespace FlexCel.Core
 	/// <summary>A workbook: rows and columns are 1-based, the active sheet is the first one.</summary>
 	public abstract class ExcelFile
 	{
-		public abstract void NewFile(int aSheetCount);
 		public abstract void Open(string aFileName);
 		public abstract void Save(Stream aStream);
 		public abstract void Save(string aFileName);
@@ -27,21 +26,16 @@ namespace FlexCel.XlsAdapter
 	{
 		private HSSFWorkbook book;
 
+		/// <summary>A new workbook with one empty sheet.</summary>
 		public XlsFile()
 		{
-			NewFile(1);
+			book = new HSSFWorkbook();
+			book.CreateSheet("Sheet1");
 		}
 
 		private ISheet ActiveSheet
 		{
 			get { return book.GetSheetAt(0); }
-		}
-
-		public override void NewFile(int aSheetCount)
-		{
-			book = new HSSFWorkbook();
-			for (int i = 1; i <= aSheetCount; i++)
-				book.CreateSheet("Sheet" + i);
 		}
 
 		public override void Open(string aFileName)
