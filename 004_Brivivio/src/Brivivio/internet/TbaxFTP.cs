@@ -97,6 +97,9 @@ namespace Brivivio.internet
 								outputStream.Close();
 							}
 						}
+						// FluentFTP leaves the transfer's closing reply on the control connection: read it.
+						FtpReply reply = ftp.GetReply();
+						if (!reply.Success) throw new FtpCommandException(reply);
 					}
 					maxTriesAction = 0; // Quit the loop if the operation succeeded
 				} catch (Exception e) {

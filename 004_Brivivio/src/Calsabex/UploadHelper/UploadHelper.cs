@@ -221,15 +221,16 @@ namespace Calsabex.UploadHelper
 
             sb.Append("--");
             sb.Append(boundary);
-            sb.AppendLine();
+            // Multipart lines end in CRLF, whatever the platform's NewLine is.
+            sb.Append("\r\n");
 
             foreach (string key in _headers.AllKeys) {
                 sb.Append(key);
                 sb.Append(": ");
-                sb.AppendLine(_headers[key]);
+                sb.Append(_headers[key]).Append("\r\n");
             }
 
-            sb.AppendLine();
+            sb.Append("\r\n");
 
             _header = Encoding.UTF8.GetBytes(sb.ToString());
 
