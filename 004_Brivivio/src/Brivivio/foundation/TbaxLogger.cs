@@ -263,7 +263,7 @@ namespace Brivivio.foundation {
                     long ticks = time.Ticks;
                     // Tick-based names sort by time; the counter keeps names distinct when two
                     // messages share the same tick.
-                    sydanoIO.saveToFile(serviceQueuePath + ticks.ToString("000000000000000000_") + idInc + ".log", aMsg);
+                    sydanoIO.saveToFile(serviceQueuePath + ticks.ToString("000000000000000000_") + idInc + ".log", sydanoDefaults.logMsgSeparatorIni + aMsg + sydanoDefaults.logMsgSeparatorEnd);
                     idInc++;
                     break;
             }

@@ -61,7 +61,7 @@ namespace Brivivio.foundation {
         int ini,ln;
         if (isTrueIf(ifSentence)) {
           if (idxELSE>-1)
-            ini = posIniELSE-1;
+            ini = posIniELSE;
           else
             ini = -1;
           ln = posIniEND - ini;
@@ -69,9 +69,9 @@ namespace Brivivio.foundation {
         } else {
           ini = posIniIF;
           if (idxELSE>-1)
-            ln = posIniELSE-1-ini;
+            ln = posIniELSE-ini;
           else
-            ln = posIniEND-1-ini;
+            ln = posIniEND-ini;
         }
         if (ini > -1) aStr = aStr.Remove(ini,ln);
         if (isTrue) {
@@ -399,7 +399,7 @@ namespace Brivivio.foundation {
             throw new TbaxException("NO SETTING OBJECT FOR MACRO: " + aMacroLowerCase);
           string S = settingsObject.getString(parts[1],parts[2],null);
           if (S.Length == 0) {
-            if (partsOri.Length > 2) return partsOri[2];
+            if (partsOri.Length > 3) return partsOri[3];
             return null;
           } else {
             return S;
