@@ -556,9 +556,9 @@ sealed class TTemplateProcessor : IClassThatCanReplaceMacros
 			// A template marked ".preserve" maps to the target path of the same name without the
 			// marker.
 			string fileTrgt = file.Replace(dirTemplates, dirTrgt).Replace(".preserve", string.Empty);
-			// The relative path is flattened into a single file name in dirTemp: "\" becomes
+			// The relative path is flattened into a single file name in dirTemp: "\" or "/" becomes
 			// "__$$" and ":" becomes "~~". restorePreservedFiles reverses this.
-			string fileBck = dirTemp + fileTrgt.Replace(dirTrgt, string.Empty).Replace(@"\", "__$$").Replace(":", "~~");
+			string fileBck = dirTemp + fileTrgt.Replace(dirTrgt, string.Empty).Replace(@"\", "__$$").Replace("/", "__$$").Replace(":", "~~");
 			if (File.Exists(fileTrgt) == false)
 			{
 				// For class and opw files that do not exist in the target yet, the template itself
@@ -583,7 +583,7 @@ sealed class TTemplateProcessor : IClassThatCanReplaceMacros
 			sydanoAppCfg.logInfo("Preserve Files. Copy dir: " + dir + " into " + dirTrgt2Copy);
 			if (Directory.Exists(dirTrgt2Copy))
 			{
-				string dirBck = dirTemp + dirTrgt2Copy.Replace(dirTrgt, string.Empty).Replace(@"\", "__$$").Replace(":", "~~");
+				string dirBck = dirTemp + dirTrgt2Copy.Replace(dirTrgt, string.Empty).Replace(@"\", "__$$").Replace("/", "__$$").Replace(":", "~~");
 				sydanoIO.assureDirExistence(dirBck);
 				sydanoOSFiles.copyDirAndGetFiles(dirTrgt2Copy, dirBck);
 			}
@@ -657,7 +657,7 @@ sealed class TTemplateProcessor : IClassThatCanReplaceMacros
 		{
 			// ".preserve" is dropped from folder names so output paths match the paths
 			// preserveFilesAndDirs computes.
-			processFiles(subDir.FullName, aDirTarget + subDir.Name.Replace(".preserve", string.Empty));
+			processFiles(subDir.FullName, aDirTarget + (isMultiAppMode() && aDirTarget == dirTargetTemp && subDir.Name == "app" ? "app_" + model.app.Attributes["exename"].Value : subDir.Name.Replace(".preserve", string.Empty)));
 		}
 
 		foreach (var file in files)
@@ -735,6 +735,8 @@ sealed class TTemplateProcessor : IClassThatCanReplaceMacros
 
 			string ext = subs[subs.Length - 1];
 
+			customCodeList = new List<string>(5);
+			customCodeListWithDefaults = true;
 			processFileContent(aTemplateFileName, aDirTarget, fileName, ext);
 		}
 	}
@@ -744,6 +746,8 @@ sealed class TTemplateProcessor : IClassThatCanReplaceMacros
 		for (int i = 0; i < model.cxadbms.Count; i++)
 		{
 			cxadbms = model.cxadbms[i];
+			customCodeList = new List<string>(5);
+			customCodeListWithDefaults = true;
 			processFileContent(aTemplateFileName, aDirTarget, aFileName, aExt);
 		}
 	}

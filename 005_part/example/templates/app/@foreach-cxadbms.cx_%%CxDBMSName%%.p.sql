@@ -1,0 +1,3 @@
+-- Connection %%CxDBMSName%% (%%CxDBMSDBMS%%) on %%CxDBMSServerName%%, database %%CxDBMSDBName%%
+-- %%CxBasicNETCxString%%
+%%CustomCodeBlock%%
