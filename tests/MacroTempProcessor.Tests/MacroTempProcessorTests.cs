@@ -176,5 +176,17 @@ namespace MacroTempProcessor.Tests
 
             Assert.Equal("mine\n", File.ReadAllText(kept));
         }
+
+        [Fact]
+        public void RootFiles_AreMovedBesideAct()
+        {
+            CopyExample();
+            Directory.CreateDirectory(Path.Combine(Templates, "@rootFiles"));
+            File.WriteAllText(Path.Combine(Templates, "@rootFiles", "build.bat"), "msbuild\n");
+            Generate();
+
+            Assert.Equal("msbuild\n", File.ReadAllText(Path.Combine(Out, "build.bat")));
+            Assert.False(Directory.Exists(Path.Combine(Act, "@rootFiles")));
+        }
     }
 }

@@ -420,8 +420,8 @@ namespace Brivivio.foundation
 			{
 				for (int j = 0; j < aFiles.Length; j++)
 				{
-					// Splitting on '\\' keeps only the file name; paths with '/' are not split.
-					string[] aArmedDir = aFiles[j].Split('\\');
+					// Splitting on '\\' and '/' keeps only the file name.
+					string[] aArmedDir = aFiles[j].Split('\\', '/');
 					if (File.Exists(aDest + aArmedDir[aArmedDir.Length - 1]))
 					{
 						File.Delete(aDest + aArmedDir[aArmedDir.Length - 1]);
