@@ -32,13 +32,19 @@ namespace Bax.Tests
             return d;
         }
 
-        /// <summary>Waits for the logger's worker and returns the text of the file (shared read).</summary>
-        public static string readLog(string aFile)
+        /// <summary>The text of the log file (shared read) once it holds aExpected; the logger writes on its own thread.</summary>
+        public static string readLog(string aFile, string aExpected)
         {
-            for (int i = 0; i < 50 && !File.Exists(aFile); i++) Thread.Sleep(100);
-            sydanoAppCfg.waitUntilLogIsOver();
-            using (var r = new StreamReader(new FileStream(aFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                return r.ReadToEnd();
+            string text = string.Empty;
+            for (int i = 0; i < 100 && !text.Contains(aExpected); i++)
+            {
+                Thread.Sleep(50);
+                sydanoAppCfg.waitUntilLogIsOver();
+                if (!File.Exists(aFile)) continue;
+                using (var r = new StreamReader(new FileStream(aFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    text = r.ReadToEnd();
+            }
+            return text;
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Bax.Tests
             sydanoAppCfg.logError("S3 error message");
             sydanoAppCfg.logWarning("S3 warning message");
             sydanoAppCfg.flusLog();
-            string log = BaxApp.readLog(sydanoAppCfg.getPathToLogFile());
+            string log = BaxApp.readLog(sydanoAppCfg.getPathToLogFile(), "S3 warning message");
             Assert.Equal(Path.Combine(d, "baxtest.log"), sydanoAppCfg.getPathToLogFile().Replace('\\', '/'));
             Assert.Contains("|Inf|  S3 info message", log);
             Assert.Contains("|Err|  S3 error message", log);

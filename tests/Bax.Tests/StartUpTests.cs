@@ -18,7 +18,7 @@ namespace Bax.Tests
             Assert.Equal(sydanoAppCfg.path, sydanoAppCfg.pathLogs);
             Assert.Equal("Bax test", sydanoAppCfg.s.s("App", "Title", "none"));
             Assert.Equal("s3cret=x", sydanoAppCfg.settings.getString("App", "Pwd_CF"));
-            string log = BaxApp.readLog(Path.Combine(d, "baxtest.log"));
+            string log = BaxApp.readLog(Path.Combine(d, "baxtest.log"), sydanoDefaults.logAppCfgStartedOK);
             Assert.Contains(sydanoDefaults.logAppCfgStartedOK, log);
         }
 
