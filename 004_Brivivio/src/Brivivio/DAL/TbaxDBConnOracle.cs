@@ -37,17 +37,7 @@ namespace Brivivio.DAL
 		public override void copyDataFromTableToTable(string aSourceFields, string aSourceTable,
 			string aSourcePKColFieldName, string aSourceWHERECondition, string aTargetFields,
 			string aTargetTable, string aTargetPKColFieldName) {
-			// The target key goes on after the target's current count of rows, as in SQL Server's.
-			int maxId = getTotalRowsOfTable(aTargetTable);
-			string sql = @"
- INSERT INTO " + aTargetTable + " (" + aTargetPKColFieldName + ", " + aTargetFields + @")
- SELECT
-      " + maxId + @" + ROW_NUMBER() OVER (ORDER BY " + aSourcePKColFieldName + @")
-     ," + aSourceFields + @"
- FROM " + aSourceTable + @"
-" + aSourceWHERECondition;
-
-			execSQL(sql);
+			copyDataNumberingAfterTargetCount(aSourceFields, aSourceTable, aSourcePKColFieldName, aSourceWHERECondition, aTargetFields, aTargetTable, aTargetPKColFieldName);
 		}
 
 		public override string getFuncGETDATE() {

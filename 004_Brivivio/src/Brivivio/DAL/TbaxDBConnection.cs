@@ -56,6 +56,7 @@ namespace Brivivio.DAL
         {
             originalConnStr = aConnStr;
             connString = aConnStr;
+            cxData = sydanoCM.getHashtableFromString(aConnStr, ';', true);
             setDATEFORMATSentence = getSetDATEFORMATSentence();
             execSetDateFormat = setDATEFORMATSentence.Length > 0 ? this.createSQLCommand(CommandType.Text, setDATEFORMATSentence) : null;
             dbmsSpecs.aliasSpecFlds = " AS ";
@@ -126,6 +127,21 @@ namespace Brivivio.DAL
         public abstract int getTotalRowsOfTable(string aTableName);
 
         public abstract void copyDataFromTableToTable(string aSourceFields, string aSourceTable, string aSourcePKColFieldName, string aSourceWHERECondition, string aTargetFields, string aTargetTable, string aTargetPKColFieldName);
+
+        /// <summary>
+        /// copyDataFromTableToTable for the DBMSs with ROW_NUMBER() but no T-SQL variables: the target
+        /// key goes on after the target's current count of rows, as in SQL Server's.
+        /// </summary>
+        protected void copyDataNumberingAfterTargetCount(string aSourceFields, string aSourceTable, string aSourcePKColFieldName, string aSourceWHERECondition, string aTargetFields, string aTargetTable, string aTargetPKColFieldName) {
+            int maxId = getTotalRowsOfTable(aTargetTable);
+            execSQL(@"
+ INSERT INTO " + aTargetTable + " (" + aTargetPKColFieldName + ", " + aTargetFields + @")
+ SELECT
+      " + maxId + @" + ROW_NUMBER() OVER (ORDER BY " + aSourcePKColFieldName + @")
+     ," + aSourceFields + @"
+ FROM " + aSourceTable + @"
+" + aSourceWHERECondition);
+        }
 
         /// <summary>
         /// Crea el comando con createSpecificSQLCommand()
@@ -401,7 +417,7 @@ namespace Brivivio.DAL
                     foreach (System.Text.RegularExpressions.Match matchItem in paramRegex.Matches(sql))
                     {
                         String cl = matchItem.Value.Replace("@", string.Empty);
-                        if (!cmd.Parameters.Contains((dbmsSpecs.paramPrefix + cl))) //to avoid error if there are more then one appearence
+                        if (!cmd.Parameters.Contains((dbmsSpecs.paramPrefix + cl)) && !cmd.Parameters.Contains(matchItem.Value)) //to avoid error if there are more then one appearence
                         {
                             if (allSQLUp.IndexOf(matchItem.Value.ToUpper() + " OUT") > -1)
                             {
@@ -1000,6 +1016,10 @@ namespace Brivivio.DAL
             if (pos == -1)
             {
                 pos = aCmd.Parameters.IndexOf(aName);
+            }
+            if (pos == -1)
+            {
+                pos = aCmd.Parameters.IndexOf("@" + aName);
             }
             if (pos > -1)
             {
