@@ -155,26 +155,26 @@ namespace Brivivio.Foundation
 			get
 			{
 				// Traslate to normalized culture name subficient for strings file find.
-				string cultRes = xpApp.PathGlobalizationStrings ;
+				string cultBase = xpApp.PathGlobalizationStrings, cultRes = "";
 				// Each check that succeeds replaces the previous choice, so the last match wins.
-				if(Directory.Exists(cultRes+CultureName))
+				if(Directory.Exists(cultBase+CultureName))
 				{
 					cultRes = CultureName;
 				}
-				if(Directory.Exists(cultRes + Lang))
+				if(Directory.Exists(cultBase + Lang))
 				{
 					cultRes = Lang;
 				}
 
 				// Ensure find the global newest file.
-				if(Directory.Exists(cultRes+"default"))
+				if(Directory.Exists(cultBase+"default"))
 				{
 					cultRes = "default";
 				}
 			
 				// The returned path always ends with a backslash, so a file name can be appended
-				// directly.
-				return xpApp.PathGlobalizationStrings + cultRes + @"\";
+				// directly; with no culture folder it is the globalization folder itself.
+				return cultBase + (cultRes.Length > 0 ? cultRes + @"\" : "");
 			}
 		}
 
@@ -187,23 +187,23 @@ namespace Brivivio.Foundation
 			{
 				// Traslate to normalized culture name subficient for strings file find.
 
-				string cultRes = xpApp.PathGlobalizationStrings ;
-				if(Directory.Exists(cultRes+CultureName))
+				string cultBase = xpApp.PathGlobalizationStrings, cultRes = "";
+				if(Directory.Exists(cultBase+CultureName))
 				{
 					cultRes = CultureName;
 				}
-				if(Directory.Exists(cultRes + Lang))
+				if(Directory.Exists(cultBase + Lang))
 				{
 					cultRes = Lang;
 				}
 				// Ensure find the global newest file.
-				if(Directory.Exists(cultRes+"default"))
+				if(Directory.Exists(cultBase+"default"))
 				{
 					cultRes = "default";
 				}
 			
 				// Virtual form uses forward slashes and always ends with one, for use in URLs.
-				return xpApp.PathSiteVirtual + "globalization/" + cultRes + @"/";
+				return xpApp.PathSiteVirtual + "globalization/" + (cultRes.Length > 0 ? cultRes + "/" : "");
 			}
 		}
 	}

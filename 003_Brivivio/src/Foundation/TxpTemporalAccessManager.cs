@@ -142,7 +142,7 @@ namespace Brivivio.Foundation
 			{
 				DateTime dt = DateTime.Now;
 				dt = dt.AddHours(aHoursToExpiry);
-				timeOfExpiry= dt.ToString("yyyy/mm/dd/HH/mm");
+				timeOfExpiry= dt.ToString("yyyy/MM/dd/HH/mm");
 			}
 			else
 			{

@@ -454,14 +454,14 @@ namespace Brivivio.Foundation
 				return new string[]{str};
 			}
 			// The first pass counts pieces to size the array, and the second pass fills it.
-			int actual=0, cont=0, seplen=aSep.Length;
+			int actual=-aSep.Length, cont=0, seplen=aSep.Length;
 			do
 			{
 				actual = str.IndexOf(aSep, actual+seplen);
 				cont++;
 			} while(actual > -1);
 
-			if(str.Substring(actual+seplen)!="")cont++;
+			if(actual > -1 && str.Substring(actual+seplen)!="")cont++;
 			
 			int aCont=0, start=0;
 			actual=0;
