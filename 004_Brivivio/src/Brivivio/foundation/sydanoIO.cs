@@ -182,7 +182,7 @@ namespace Brivivio.foundation {
 	/// <summary>A file's text with the encoding it was read in, so that it can be written back the same way.</summary>
 	public sealed class TbaxStringAndEncoding {
 		public string contentStr { get; set; }
-		public Encoding encoding { get; private set; }
+		readonly Encoding encoding;
 
 		public TbaxStringAndEncoding(string aContent, Encoding aEncoding) {
 			contentStr = aContent;
