@@ -464,6 +464,7 @@ namespace Brivivio.foundation {
             pathBin = path;
             //Directorio de scripts.
             pathScripts = path;
+            pathSQLScripts = path;
             //Directorio de datos de aplicación.
             pathAppData = path;
             //URL propiamente dicha para los temas.
