@@ -14,7 +14,7 @@ namespace BaxData.Tests
 {
     // A console program in a temp folder: dbConnections\main.config (plain line) and, in
     // dbConnectionsCustom\, main_test.config and other.config (the line ciphered).
-    public class BaxDataFixture
+    public class BaxDataFixture : IDisposable
     {
         static string env(string aName, string aDefault) { return Environment.GetEnvironmentVariable(aName) ?? aDefault; }
         public readonly string DbName = env("ENTERPRISE_DB_NAME", "enterprise_test");
@@ -33,6 +33,11 @@ namespace BaxData.Tests
             sydanoAppCfg.startUpForConsoleApp(ExeDir + "BaxDataProg.exe");
             File.WriteAllText(ExeDir + "dbConnectionsCustom/other.config", sydanoCipher.cipherStr(CxLine));
             sydanoDBCxPool.createCxManager(sydanoAppCfg.pathDBCx);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(ExeDir, true); } catch (IOException) { }
         }
     }
 
