@@ -80,8 +80,8 @@ namespace Brivivio.BusinessMetaObjects {
             FieldName   = xpString.GetToken( ref aTextSpec, "[", "]");
             Oper        = xpString.GetToken( ref aTextSpec, " ", " ");
             Attr        = Filter.TheClass.FieldByName(FieldName);
-            FieldName   = Attr.FieldName;
             if (Attr != null) {
+                FieldName   = Attr.FieldName;
                 if (Attr.DBTypeAsStr == "varchar") {
                     Value  = "'" + aTextSpec.Replace("'","''") + "'";
                 } else { 

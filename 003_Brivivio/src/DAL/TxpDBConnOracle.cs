@@ -139,7 +139,7 @@ namespace Brivivio.DAL
 
 		public override TxpSQLBuilder GetSQLBuilder(string aSessionID)
 		{
-			return new TxpSQLBuilderSQLServer(null, aSessionID);
+			return new TxpSQLBuilderOracle(null, aSessionID);
 		}
 
 		private void CreateOracleCommand(CommandType aCmdType, string aSQL)

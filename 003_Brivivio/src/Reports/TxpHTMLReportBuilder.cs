@@ -139,6 +139,7 @@ namespace Brivivio.Reports
             // a subfolder.
             _TemplateDir = xpApp.PathReportsFiles;
             _fnBase = _TemplateDir + RepDef.Prefix;
+            DBCx = RepDef.DBCx;
             MacroParser = new TxpMacroParser(this);
             ReportTitle = RepDef.NameUI;
         }
@@ -220,6 +221,7 @@ namespace Brivivio.Reports
               MacroParser.SetAUser(TheUser);
               MacroParser.SetDeclaredDataSets(DeclaredDataSets);
               MacroParser.RegisterDefaultReplacementMethod(new MethodToGetAStringToReplaceAMacro(GetAStringToReplaceAMacro));
+              MacroParser.OpenDeclaredDataSets();
               TheUser.AppLogger.DebugMarker = "ReplaceMacrosTextIni";
               // The order matters here. Ini, Details and End must be expanded before Base, because
               // the Base macros BeginningFormat, DetailFormat and LastFormat insert those
