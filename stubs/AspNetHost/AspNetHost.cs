@@ -15,6 +15,8 @@ namespace AspNetHost
 
     public static class Program
     {
+        private static string Root;
+
         public static int Main(string[] args)
         {
             string root = ".", address = "127.0.0.1";
@@ -28,6 +30,7 @@ namespace AspNetHost
                 else if (args[i] == "--nonstop") nonstop = true;
             }
             root = Path.GetFullPath(root).TrimEnd('/') + "/";
+            Root = root;
 
             // ASP.NET loads the host type in the application's domain from the site's bin folder.
             string exe = typeof(Program).Assembly.Location;
@@ -78,6 +81,10 @@ namespace AspNetHost
                 foreach (string name in req.Headers.AllKeys)
                     headers.Add(name + ": " + req.Headers[name]);
                 string path = req.Url.AbsolutePath, query = req.Url.Query.TrimStart('?');
+                // A folder gets its default page, as xsp4 does.
+                foreach (string page in new[] { "Default.aspx", "default.aspx", "index.aspx", "index.html" })
+                    if (path.EndsWith("/") && File.Exists(Root + path.TrimStart('/') + page))
+                        path += page;
                 Answer answer = aHost.Process(req.HttpMethod, path, query, headers.ToArray(), body,
                     req.RemoteEndPoint.Address.ToString(), req.LocalEndPoint.Port);
                 res.StatusCode = answer.Status;
@@ -168,6 +175,10 @@ namespace AspNetHost
         public override string GetUriPath() { return Path; }
         public override string GetQueryString() { return Query; }
         public override string GetRawUrl() { return Query.Length > 0 ? Path + "?" + Query : Path; }
+        public override string GetFilePath() { return Path; }
+        public override string GetPathInfo() { return ""; }
+        public override string GetFilePathTranslated() { return MapPath(Path); }
+        public override string MapPath(string aVirtualPath) { return HttpRuntime.AppDomainAppPath.TrimEnd('/') + "/" + aVirtualPath.TrimStart('~', '/'); }
         public override string GetRemoteAddress() { return RemoteAddress; }
         public override int GetLocalPort() { return LocalPort; }
         public override string GetLocalAddress() { return "127.0.0.1"; }
