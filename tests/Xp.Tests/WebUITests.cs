@@ -80,6 +80,18 @@ namespace Xp.Tests
             Assert.True(page.IsStartupScriptRegistered("CreateCommandBar"));
             cust.UIManager.RegisterClassClientCreation();
             Assert.True(page.IsClientScriptBlockRegistered("SetClassIDScript"));
+            xpApp.IsConsoleApp = false;                                         // attributes read AttrVisible_<ModelID> in a web app
+            try { cust = ClassOnPage(cust.TheUser, out page, out host); } finally { xpApp.IsConsoleApp = true; }
+            for (int c = 32; c < 127; c++) { cust.TheUser.TextWidths[c] = 7; cust.TheUser.TextHeights[c] = 14; }
+            foreach (TxpAttribute attr in new[] { cust.Name, cust.City })
+            {
+                attr.TmpFormLabelStyle = new HtmlGenericControl("label").Style;
+                attr.TmpFormVisualControlStyle = new HtmlGenericControl("input").Style;
+            }
+            cust.UIManager.CalcFormCoords(cust, new ArrayList());              // FormAutoLayout.config
+            Assert.Equal("10", cust.Name.TmpFormLabelStyle["LEFT"]);
+            Assert.Equal("26", cust.Name.TmpFormVisualControlStyle["TOP"]);   // cStartY + char height + cSepLabelAndCtrlVert
+            Assert.Equal((10 + int.Parse(cust.Name.TmpFormVisualControlStyle["WIDTH"]) + 10).ToString(), cust.City.TmpFormLabelStyle["LEFT"]);
 
             TCustomer limited = ClassOnPage(XpSite.SignIn("mroe"), out page, out host);
             Assert.False(limited.CanInsert || limited.CanUpdate || limited.CanDelRec);

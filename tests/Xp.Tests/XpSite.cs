@@ -32,7 +32,7 @@ namespace Xp.Tests
                 + "\t<user id='2'\tuid='mroe'\tfirstname='Mary'\tlastname='Roe'\temail='mroe@example.com'\tidrol='2' enabled='1'/>\n"
                 + "\t<user id='3'\tuid='ana'\tfirstname='Ana'\tlastname='Gil'\temail='ana@example.com'\tidrol='1' enabled='1'/>\n"
                 + "\t<user id='4'\tuid='off'\tfirstname='Old'\tlastname='User'\temail='off@example.com'\tidrol='2' enabled='0'/>\n</users>\n");
-            File.WriteAllText(Root + "config/security/1.config", ";Directives\n10=1\n20=1\n30=1\nCanEdit_10=1\nCanInsert_10=1\nCanDelete_10=1 ; all\n");
+            File.WriteAllText(Root + "config/security/1.config", ";Directives\n10=1\n20=1\n30=1\nCanEdit_10=1\nCanInsert_10=1\nCanDelete_10=1 ; all\nAttrVisible_1001=1\nAttrVisible_1002=1\n");
             File.WriteAllText(Root + "config/security/2.config", ";Directives\n10=1\nCanEdit_10=0\n");
             File.WriteAllText(Root + "config/Menu.config", "<Menu>\n<item Id='100' Text='Catalogs'>\n"
                 + "<item Id='10' Text='Customers' Target='fCustomer.aspx'/>\n<item Id='20' Text='Products' Target='fProduct.aspx'/>\n</item>\n"
