@@ -33,6 +33,40 @@ namespace Bax.Tests
             }
         }
 
+        /// <summary>A page that starts the simple web configuration on load, as a site's pages do.</summary>
+        public class SimplePage : System.Web.UI.Page
+        {
+            public TbaxAppWebSimple app;
+            protected override void OnLoad(EventArgs e) { app = new TbaxAppWebSimple(this); }
+        }
+
+        public class SimpleWebRunner : MarshalByRefObject
+        {
+            public string[] start()
+            {
+                var page = new SimplePage();
+                page.ProcessRequest(new System.Web.HttpContext(new System.Web.Hosting.SimpleWorkerRequest("default.aspx", "", new StringWriter())));
+                return new[] { page.app.pathRoot, page.app.pathAppData, page.app.settings.s("Site", "Title", ""), sydanoAppCfg.pathLogs };
+            }
+        }
+
+        [Fact]
+        public void S1_TbaxAppWebSimple_SettingsFromAppData()
+        {
+            // An ASP.NET host for the site folder, with the assemblies in its bin folder.
+            string site = BaxApp.newTempDir("simple");
+            Directory.CreateDirectory(Path.Combine(site, "App_Data"));
+            Directory.CreateDirectory(Path.Combine(site, "bin"));
+            foreach (string dll in new[] { "Bax.Tests.dll", "Brivivio.Bax.dll" })
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dll), Path.Combine(site, "bin", dll));
+            File.WriteAllText(Path.Combine(site, "App_Data", "settings.ini"), "[Site]\r\nTitle=Simple site\r\n");
+            var runner = (SimpleWebRunner)System.Web.Hosting.ApplicationHost.CreateApplicationHost(typeof(SimpleWebRunner), "/", site);
+            string[] r = runner.start();
+            Assert.Equal(site + "/", r[0].Replace('\\', '/'));
+            Assert.Equal("Simple site", r[2]);
+            Assert.Equal(r[1], r[3]);
+        }
+
         [Fact]
         public void S1_StartUpForWebApp_ReadsSiteSettingsAndAppInfo()
         {
