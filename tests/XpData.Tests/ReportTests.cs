@@ -78,7 +78,7 @@ namespace XpData.Tests
             pdf.SetMethodToGetGridHeader(sb => sb.Append("<table><tr><th>Name</th><th>Salary</th></tr>"));
             pdf.SetMethodToGetRowData((sb, row) => sb.Append("<tr><td>" + row["Name"] + "</td><td>" + row["Salary"] + "</td></tr>"));
             pdf.SetMethodToGetGridFooter(sb => sb.Append("</table>"));
-            pdf.SetMethodToGetPageHeader((sb, n) => sb.Append("<!-- PAGE BREAK --><h2>Page " + n + "</h2>"));
+            pdf.SetMethodToGetPageHeader((sb, n) => sb.Append("<!-- PAGE BREAK --><h2>Page " + n + " of %%TotalNumOfPages%%</h2>"));
             pdf.OpenRowsDataSet(XpEnv.MainCx(), "SELECT Name, Salary FROM xpdata_emp ORDER BY Name");
 
             // The program's working directory holds the htmldoc stand-in at the Windows path: Mono
@@ -99,7 +99,7 @@ namespace XpData.Tests
             string file = pdfGen + "Staff7.pdf";
             Assert.Equal("%PDF", Encoding.ASCII.GetString(File.ReadAllBytes(file), 0, 4));
             Assert.Matches("Pages:\\s+2\\n", Run("pdfinfo", "\"" + file + "\""));
-            Assert.Contains("Carl", Run("pdftotext", "\"" + file + "\" -"));
+            Assert.Matches("Page 2 of 2\\s+Name\\s+Salary\\s+Carl", Run("pdftotext", "\"" + file + "\" -"));
             Assert.False(File.Exists(xpApp.PathTemporal + "Staff7.pdf"));
             Assert.Equal(TxpClass.FormatCommandResponse("opnpge~", xpApp.PathExtrasVirtual + "PDFGen/Staff7.pdf"),
                 pdf.GetCmdForClientSideToShowReport());
@@ -123,6 +123,7 @@ namespace XpData.Tests
             HttpResponse resp = new HttpResponse(sw);
             rep.GetFileAsStream(resp);
             Assert.Equal("application/octet-stream", resp.ContentType);
+            Assert.Equal("attachment; filename=Test.xls", resp.Headers["Content-Disposition"]);
         }
 
         static string RepoRoot()

@@ -49,6 +49,7 @@ namespace Brivivio.Reports
 			MP.RegisterMacro("ItemsPage1", new MethodToGetAStringToReplaceAMacro(GetItemsPage1));
 			MP.RegisterMacro("NextItemPages", new MethodToGetAStringToReplaceAMacro(GetNextItemPages));
 			MP.RegisterMacro("LastPageBreak", new MethodToGetAStringToReplaceAMacro(GetLastPageBreak));
+			MP.RegisterMacro("TotalNumOfPages", delegate { return "%%TotalNumOfPages%%"; }); // left for ReplaceMacros to count
 		}
 
 		public virtual void RegisterMacro(string aMacro, MethodToGetAStringToReplaceAMacro aMethod)
