@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -14,7 +15,7 @@ namespace BaxNet.Tests
     {
         private readonly HttpListener listener = new HttpListener();
         private readonly string url;
-        private readonly List<string[]> requests = new List<string[]>();   // method, path, content type, body (Latin-1)
+        private readonly List<string[]> requests = new List<string[]>();   // method, path, content type, body (Latin-1), user agent
         private static readonly byte[] fileBytes = Encoding.ASCII.GetBytes("downloaded by S12\r\n");
 
         public S12_HttpTests()
@@ -34,8 +35,10 @@ namespace BaxNet.Tests
                 HttpListenerContext ctx;
                 try { ctx = listener.GetContext(); } catch (Exception) { return; }
                 string body = new StreamReader(ctx.Request.InputStream, Encoding.GetEncoding(28591)).ReadToEnd();
-                lock (requests) requests.Add(new[] { ctx.Request.HttpMethod, ctx.Request.Url.AbsolutePath, ctx.Request.ContentType ?? "", body });
+                lock (requests) requests.Add(new[] { ctx.Request.HttpMethod, ctx.Request.Url.AbsolutePath, ctx.Request.ContentType ?? "", body, ctx.Request.UserAgent });
                 byte[] answer = ctx.Request.Url.AbsolutePath == "/file.bin" ? fileBytes : Encoding.UTF8.GetBytes("got " + ctx.Request.HttpMethod + " " + body.Length);
+                ctx.Response.ProtocolVersion = HttpVersion.Version10;   // one request a connection, as HTTP/1.0 servers answer
+                ctx.Response.ContentLength64 = answer.Length;
                 ctx.Response.OutputStream.Write(answer, 0, answer.Length);
                 ctx.Response.Close();
             }
@@ -46,12 +49,19 @@ namespace BaxNet.Tests
         [Fact]
         public void S12_Http_GetPostFormPostFilesAndDownload()
         {
+            // Each connection serves one request: a response left open would hold one of the two per host.
+            Assert.True(System.Threading.Tasks.Task.Run(() => job()).Wait(TimeSpan.FromSeconds(60)), "the HTTP calls did not finish");
+        }
+
+        private void job()
+        {
             TbaxHTTP http = new TbaxHTTP();
             Assert.Equal("got GET 0", http.readFromURL(url + "page?x=1"));
             Assert.Equal("/page", last()[1]);
+            Assert.StartsWith("Mozilla/4.0 (compatible", last()[4]);
 
             Assert.Equal("got POST 7", http.postToURL(url + "form", "a=1&b=2"));
-            Assert.Equal(new[] { "POST", "/form", "application/x-www-form-urlencoded", "a=1&b=2" }, last());
+            Assert.Equal(new[] { "POST", "/form", "application/x-www-form-urlencoded", "a=1&b=2" }, last().Take(4));
 
             string file = Loopback.newDir("upload") + "notes.txt";
             File.WriteAllText(file, "file content S12");

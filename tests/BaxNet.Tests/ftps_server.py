@@ -40,9 +40,6 @@ root = os.path.join(work, "root")
 os.makedirs(root, exist_ok=True)
 auth = DummyAuthorizer()
 auth.add_user("bax", "baxpwd", root, perm="elradfmw")
-from OpenSSL import SSL
-# pyftpdlib 1.5 fails the data channel handshake under TLS 1.3: serve TLS 1.2.
-TLS_FTPHandler.ssl_options |= SSL.OP_NO_TLSv1_3
 TLS_FTPHandler.certfile = os.path.join(work, "server.pem")
 TLS_FTPHandler.authorizer = auth
 FTPServer(("127.0.0.1", port), TLS_FTPHandler).serve_forever()

@@ -18,7 +18,7 @@ namespace Brivivio.internet
 
     //-----------------------------------------------------------------------
     public sealed class TbaxHTTP {
-        private const string cUserAgent = "User-Agent: Mozilla/4.0 (compatible; MSIE 7.0; " +
+        private const string cUserAgent = "Mozilla/4.0 (compatible; MSIE 7.0; " +
                                           "Windows NT 5.1; .NET CLR 1.1.4322; .NET CLR 2.0.50727; " +
                                           ".NET CLR 3.0.04506.30; InfoPath.2)";
         private        string            url;
@@ -61,8 +61,9 @@ namespace Brivivio.internet
             httpRequest.UserAgent = cUserAgent;
             httpRequest.KeepAlive = true;
 
-            return new StreamReader(((HttpWebResponse)httpRequest.GetResponse()).GetResponseStream(), Encoding.UTF8)
-                .ReadToEnd();
+            // The response is closed, so its connection goes back to the pool (2 per host).
+            using (HttpWebResponse response = (HttpWebResponse)httpRequest.GetResponse())
+                return new StreamReader(response.GetResponseStream(), Encoding.UTF8).ReadToEnd();
         }
 
 
@@ -88,8 +89,9 @@ namespace Brivivio.internet
             stream.Write(postBytes, 0, postBytes.Length);
             stream.Close();
 
-            return new StreamReader(((HttpWebResponse)httpRequest.GetResponse()).GetResponseStream(), Encoding.UTF8)
-                .ReadToEnd();
+            // The response is closed, so its connection goes back to the pool (2 per host).
+            using (HttpWebResponse response = (HttpWebResponse)httpRequest.GetResponse())
+                return new StreamReader(response.GetResponseStream(), Encoding.UTF8).ReadToEnd();
         }
 
         //-----------------------------------------------------------------------
