@@ -66,7 +66,8 @@ namespace Microsoft.Web.Administration
             if (this[aKey] != null)
                 throw new InvalidOperationException("Cannot add duplicate collection entry of type '" + childName + "' with unique key attribute '" + keyName + "' set to '" + aKey + "'");
             XElement e = new XElement(childName, new XAttribute(keyName, aKey));
-            parent.Add(e);
+            XElement lastOne = elements().LastOrDefault();
+            if (lastOne != null) lastOne.AddAfterSelf(e); else parent.Add(e);   // beside its kind, as IIS writes it
             return e;
         }
 
