@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Brivivio.foundation;
 using Brivivio.internet;
 using Xunit;
 
@@ -44,6 +45,8 @@ namespace BaxNet.Tests
             Assert.Contains("<p>Hola <b>S10</b></p>", m1);
             Assert.Contains("report.txt", m1);
             Assert.Contains(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("attached S10 text")), m1);
+            // After sending, the mailer deletes the attachment and its copy in the temp folder.
+            Loopback.waitFor(() => !File.Exists(attach) && !File.Exists(sydanoAppCfg.pathTemp + "report.txt"), "the mailer's clean-up");
 
             mailer.addTo("to@baxnet.test");
             mailer.addCC("cc@baxnet.test");
