@@ -25,6 +25,7 @@ namespace FlexCel.XlsAdapter
 	public class XlsFile : ExcelFile
 	{
 		private HSSFWorkbook book;
+		private ICellStyle dateStyle;
 
 		/// <summary>A new workbook with one empty sheet.</summary>
 		public XlsFile()
@@ -42,6 +43,7 @@ namespace FlexCel.XlsAdapter
 		{
 			using (FileStream fs = new FileStream(aFileName, FileMode.Open, FileAccess.Read))
 				book = new HSSFWorkbook(fs);
+			dateStyle = null;
 		}
 
 		public override void Save(Stream aStream)
@@ -55,7 +57,7 @@ namespace FlexCel.XlsAdapter
 				book.Write(fs);
 		}
 
-		/// <summary>Numbers and dates keep their type; null clears the cell; anything else is text.</summary>
+		/// <summary>Numbers and dates keep their type (dates with a date format); null clears the cell; anything else is text.</summary>
 		public override void SetCellValue(int aRow, int aCol, object aValue)
 		{
 			IRow row = ActiveSheet.GetRow(aRow - 1) ?? ActiveSheet.CreateRow(aRow - 1);
@@ -63,7 +65,15 @@ namespace FlexCel.XlsAdapter
 			if (aValue == null || aValue is DBNull)
 				cell.SetBlank();
 			else if (aValue is DateTime)
+			{
 				cell.SetCellValue((DateTime)aValue);
+				if (dateStyle == null)
+				{
+					dateStyle = book.CreateCellStyle();
+					dateStyle.DataFormat = HSSFDataFormat.GetBuiltinFormat("m/d/yy");
+				}
+				cell.CellStyle = dateStyle;
+			}
 			else if (aValue is bool)
 				cell.SetCellValue((bool)aValue);
 			else if (aValue is byte || aValue is short || aValue is int || aValue is long

@@ -9,6 +9,7 @@ using Brivivio.DAL;
 using Brivivio.Foundation;
 using Brivivio.Reports;
 using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
 using Xunit;
 
 namespace XpData.Tests
@@ -33,13 +34,17 @@ namespace XpData.Tests
     {
         static TxpUser StartWithStaff()
         {
-            XpEnv.StartWithTable("xpdata_emp", "Name VARCHAR(40), Dept VARCHAR(20), Salary INT", "('Ana', 'Sales', 300), ('Bea', 'IT', 500), ('Carl', 'IT', 100)");
+            XpEnv.StartWithTable("xpdata_emp", "Name VARCHAR(40), Dept VARCHAR(20), Salary INT, Hired DATE",
+                "('Ana', 'Sales', 300, '2018-05-06'), ('Bea', 'IT', 500, '2017-02-03'), ('Carl', 'IT', 100, '2019-01-02')");
             string r = xpApp.PathReportsFiles;
-            File.WriteAllText(r + "Staff.sql.config", "SELECT Name, Dept, Salary FROM xpdata_emp ORDER BY Name");
+            File.WriteAllText(r + "Staff.sql.config", "SELECT Name, Dept, Salary, Hired FROM xpdata_emp ORDER BY Name");
             File.WriteAllText(r + "StaffBase.htm", "<html><body>\n%%BeginningFormat%%\n%%DetailFormat%%\n%%LastFormat%%\n</body></html>");
             File.WriteAllText(r + "StaffIni.htm", "<h1>%%ReportTitle%%</h1>\n%%datasets%%\nDataSet emps\nSELECT Name, Dept FROM xpdata_emp ORDER BY Name\nEndDataSet\n"
-                + "DataSet top\nSELECT Name FROM xpdata_emp ORDER BY Salary DESC\nEndDataSet\n%%enddatasets%%\n<p>Top: %%top.Name%%</p>");
-            File.WriteAllText(r + "StaffDetails.htm", "<table>\n%%ForEach:emps%%\n<tr><td>%%emps.Name%%</td><td>%%emps.Dept%%</td></tr>\n%%EndForEach%%\n</table>");
+                + "DataSet top\nSELECT Name FROM xpdata_emp ORDER BY Salary DESC\nEndDataSet\n"
+                + "DataSet d\nSELECT DISTINCT Dept FROM xpdata_emp ORDER BY Dept\nEndDataSet\n"
+                + "DataSet e\nSELECT Name FROM xpdata_emp WHERE Dept = '%%d.Dept%%' ORDER BY Name\nEndDataSet\n%%enddatasets%%\n<p>Top: %%top.Name%%</p>");
+            File.WriteAllText(r + "StaffDetails.htm", "<table>\n%%ForEach:emps%%\n<tr><td>%%emps.Name%%</td><td>%%emps.Dept%%</td></tr>\n%%EndForEach%%\n</table>"
+                + "\n%%ForEach:d%%\n<h2>%%d.Dept%%</h2>\n%%ForEach:e%%\n<i>%%e.Name%%</i>\n%%EndForEach%%\n%%EndForEach%%");
             return XpEnv.NewUser();
         }
 
@@ -53,6 +58,8 @@ namespace XpData.Tests
             string page = File.ReadAllText(user.PathTempForWebAccess + "StaffList/StaffList.htm");
             Assert.Contains("<h1>StaffList</h1>", page);
             Assert.Contains("<table><tr><td>Ana</td><td>Sales</td></tr><tr><td>Bea</td><td>IT</td></tr><tr><td>Carl</td><td>IT</td></tr></table>", page);
+            // e's SQL reads d's current row: each department lists its own staff.
+            Assert.Contains("<h2>IT</h2><i>Bea</i><i>Carl</i><h2>Sales</h2><i>Ana</i>", page);
         }
 
         [Fact]
@@ -87,9 +94,13 @@ namespace XpData.Tests
             Run("mkdir", "-p \"C:/Program Files/HTMLDOC\"");
             Run("ln", "-sf \"" + wrapper + "\" \"C:/Program Files/HTMLDOC/htmldoc.exe\"");
             Run("ln", "-sf \"" + wrapper + "\" \"C:\\Program Files\\HTMLDOC\\htmldoc.exe\"");
+            string memo = XpEnv.Dir(xpApp.PathTemporal, "memos") + "Memo.html";
+            File.WriteAllText(memo, "<html><body><p>Converted memo</p></body></html>");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "extras/ConvertToPDFSettings.book"), xpApp.PathExtras + "ConvertToPDFSettings.book");
             try
             {
                 pdf.GenerateFile();
+                pdf.ConvertHTMLToPDF(memo);
             }
             finally
             {
@@ -101,6 +112,8 @@ namespace XpData.Tests
             Assert.Matches("Pages:\\s+2\\n", Run("pdfinfo", "\"" + file + "\""));
             Assert.Matches("Page 2 of 2\\s+Name\\s+Salary\\s+Carl", Run("pdftotext", "\"" + file + "\" -"));
             Assert.False(File.Exists(xpApp.PathTemporal + "Staff7.pdf"));
+            Assert.Contains("Converted memo", Run("pdftotext", "\"" + Path.ChangeExtension(memo, "pdf") + "\" -"));
+            Assert.False(File.Exists(memo));
             Assert.Equal(TxpClass.FormatCommandResponse("opnpge~", xpApp.PathExtrasVirtual + "PDFGen/Staff7.pdf"),
                 pdf.GetCmdForClientSideToShowReport());
         }
@@ -118,6 +131,9 @@ namespace XpData.Tests
             Assert.Equal("Name", wb.GetSheetAt(0).GetRow(0).GetCell(0).StringCellValue);
             Assert.Equal("Carl", wb.GetSheetAt(0).GetRow(3).GetCell(0).StringCellValue);
             Assert.Equal(100, wb.GetSheetAt(0).GetRow(3).GetCell(2).NumericCellValue);
+            ICell hired = wb.GetSheetAt(0).GetRow(3).GetCell(3);
+            Assert.True(DateUtil.IsCellDateFormatted(hired));
+            Assert.Equal(new DateTime(2019, 1, 2), (DateTime)hired.DateCellValue);
 
             StringWriter sw = new StringWriter();
             HttpResponse resp = new HttpResponse(sw);

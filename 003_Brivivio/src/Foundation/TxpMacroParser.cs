@@ -212,6 +212,10 @@ namespace Brivivio.Foundation
                 // A name with no dot reaches here with one part, and aFieldValue[1] below throws
                 // if the dataset exists.
                 TxpDeclaredDataSet aDeclaredDataSet = (TxpDeclaredDataSet) DeclaredDataSets[aFieldValue[0].ToLower()];
+                // A dataset is opened when a macro first reads it, so a dataset whose SQL reads
+                // another one's field opens after it.
+                if (aDeclaredDataSet != null && !aDeclaredDataSet.Active)
+                    aDeclaredDataSet.Refresh();
                 if (aDeclaredDataSet != null && aDeclaredDataSet.Active)
                 {
                     attr = aDeclaredDataSet.FieldByName(aFieldValue[1]);

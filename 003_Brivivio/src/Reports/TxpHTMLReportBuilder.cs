@@ -221,7 +221,6 @@ namespace Brivivio.Reports
               MacroParser.SetAUser(TheUser);
               MacroParser.SetDeclaredDataSets(DeclaredDataSets);
               MacroParser.RegisterDefaultReplacementMethod(new MethodToGetAStringToReplaceAMacro(GetAStringToReplaceAMacro));
-              MacroParser.OpenDeclaredDataSets();
               TheUser.AppLogger.DebugMarker = "ReplaceMacrosTextIni";
               // The order matters here. Ini, Details and End must be expanded before Base, because
               // the Base macros BeginningFormat, DetailFormat and LastFormat insert those

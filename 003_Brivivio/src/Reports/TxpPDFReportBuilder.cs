@@ -83,7 +83,7 @@ namespace Brivivio.Reports
 
 		public void ConvertHTMLToPDF(string aHTMLFileName)
 		{
-			string PathForHTML = Path.GetDirectoryName(aHTMLFileName) + @"\";
+			string PathForHTML = Path.GetDirectoryName(aHTMLFileName) + Path.DirectorySeparatorChar;
 			string PureFileName = Path.GetFileNameWithoutExtension(aHTMLFileName);
 			string fullOut = PathForHTML + PureFileName;
 
