@@ -109,7 +109,7 @@ namespace xpcDoc01
 		{
 			// Only the first class row whose id matches is used. The child rows of the first key,
 			// attribute, relation, parent, child and method group fill the arrays. Groups that are
-			// absent leave their arrays null, so callers must test them before use.
+			// absent leave their arrays null; the class page shows them as empty sections.
 			foreach ( DataRow theRow in this.doc.Model.Tables[ "class" ].Rows )
 				if ( xpString.ToString( theRow[ "id" ] ) == this.ModelID )
 				{

@@ -350,7 +350,7 @@ namespace xpcDoc01
 		private string WriteClassMethods()
 		{
 			StringBuilder sb = new StringBuilder();
-			foreach (DataRow r in EntActual.Methods)
+			foreach (DataRow r in EntActual.Methods ?? new DataRow[0])
 			{
 				this.MethodActual = r;
 				sb.Append(this.GetStringFromTemplateFile("MethodTemplate.htm"));
@@ -411,7 +411,7 @@ namespace xpcDoc01
 		private string WriteClassAttrs(DataRow[] aAttrs, bool aIsPKorFK)
 		{
 			StringBuilder sb = new StringBuilder();
-			foreach (DataRow r in aAttrs)
+			foreach (DataRow r in aAttrs ?? new DataRow[0])
 			{
 				this.AttrActual = r;
 				if (aIsPKorFK)
@@ -425,7 +425,7 @@ namespace xpcDoc01
 		private string WriteClassRelationsFrom()
 		{
 			StringBuilder sb = new StringBuilder();
-			foreach (DataRow r in EntActual.RelationsFrom)
+			foreach (DataRow r in EntActual.RelationsFrom ?? new DataRow[0])
 			{
 				this.RelationActual = r;
 				sb.Append(this.GetStringFromTemplateFile("RelationTemplate.htm"));
@@ -436,7 +436,7 @@ namespace xpcDoc01
 		private string WriteClassRelationsTo()
 		{
 			StringBuilder sb = new StringBuilder();
-			foreach (DataRow r in EntActual.RelationsTo)
+			foreach (DataRow r in EntActual.RelationsTo ?? new DataRow[0])
 			{
 				this.RelationActual = r;
 				sb.Append(this.GetStringFromTemplateFile("RelationTemplate.htm"));

@@ -12,7 +12,8 @@ using Xunit;
 
 namespace BaxData.Tests
 {
-    // A console program in a temp folder: dbConnections\main.config (plain line) and, in
+    // A console program in a temp folder: dbConnections\main.config and zreports.config (written
+    // after it; plain lines) and, in
     // dbConnectionsCustom\, main_test.config and other.config (the line ciphered).
     public class BaxDataFixture : IDisposable
     {
@@ -29,6 +30,7 @@ namespace BaxData.Tests
             Directory.CreateDirectory(ExeDir + "dbConnections");
             Directory.CreateDirectory(ExeDir + "dbConnectionsCustom");
             File.WriteAllText(ExeDir + "dbConnections/main.config", CxLine);
+            File.WriteAllText(ExeDir + "dbConnections/zreports.config", CxLine);
             File.WriteAllText(ExeDir + "dbConnectionsCustom/main_test.config", CxLine);
             sydanoAppCfg.startUpForConsoleApp(ExeDir + "BaxDataProg.exe");
             File.WriteAllText(ExeDir + "dbConnectionsCustom/other.config", sydanoCipher.cipherStr(CxLine));
@@ -60,7 +62,7 @@ namespace BaxData.Tests
             Assert.Equal(fx.DbName, main.get1Value("SELECT DATABASE()"));
             Assert.Equal(fx.DbName, sydanoDBCxPool.getDBCx("OTHER").get1Value("SELECT DATABASE()"));
             Assert.Null(sydanoDBCxPool.getDBCx("nosuch"));
-            Assert.Equal(new[] { "main", "other" }, sydanoDBCxPool.getListOfDBCx("main_test").OrderBy(n => n));
+            Assert.Equal(new[] { "main", "other", "zreports" }, sydanoDBCxPool.getListOfDBCx("main_test").OrderBy(n => n));
             Assert.Equal(7, count(sydanoDBCxPool.getDBCxFromCxStr(fx.CxLine), "SELECT 3 + 4"));
 
             sydanoAppCfg.setTestUnitMode(true);

@@ -172,7 +172,7 @@ namespace Xp.Tests
         {
             TxpUser ana = XpSite.SignIn("ana");
             TxpOpWData opw = new TxpOpWData(ana, "7", "opw/Customers.aspx", "Customers");
-            opw.CallerParam = "IdCustomer=5;Mode=edit";
+            opw.CallerParam = "IdCustomer=5&Mode=edit";
             Assert.Equal("5", opw.CallerParams("IdCustomer"));
             Assert.Equal("edit", opw.CallerParams("Mode"));
             Assert.Equal("", opw.CallerParams("Other"));

@@ -9,7 +9,8 @@ namespace XpcDoc.Tests
 {
     public class DocumenterTests
     {
-        // A model of two classes, a menu with one branch and one documented use case.
+        // A model of two classes (Member without fk, relationsFrom, parents and methods), a menu
+        // with one branch and one documented use case.
         const string ModelXml = @"<?xml version='1.0' encoding='utf-8'?>
 <model>
   <application name='Library' description='Lends books.' />
@@ -21,13 +22,9 @@ namespace XpcDoc.Tests
   <DocUseCases><cdeuDoc id='8' name='Lending' description='A member takes a book.' /></DocUseCases>
   <class id='K1' name='Member' table='members' description='Reads %%Ent:Loan%% books.'>
     <pk><attrpk name='Card' fieldname='card' datatype='int' size='0' description='Card number.' /></pk>
-    <fk />
     <attributes><attrdata name='Surname' fieldname='surname' datatype='char' size='40' nominal='1' required='1' duplicity='0' visible='1' persistent='1' description='Family name.' /></attributes>
     <relationsTo><relationTo from='Member' to='Loan' kind='Asociacion' cardinalityOri='1' cardinalityDest='0..n' /></relationsTo>
-    <relationsFrom />
-    <parents />
     <childs><child name='Loan' /></childs>
-    <methods><method header='int Loans()' type='public' description='Open loans.' code='return n;' /></methods>
   </class>
   <class id='K2' name='Loan' table='loans' description='A book lent.'>
     <pk><attrpk name='Id' fieldname='id' datatype='int' size='0' description='Loan number.' /></pk>
@@ -89,6 +86,7 @@ namespace XpcDoc.Tests
             Assert.Contains("<span class='HierarchyClassNormal'><a href='K1.htm'>Member</a></span>", loan);
             Assert.Contains("<span class='HierarchyClassHighlight'>Loan</span>", loan);
             Assert.DoesNotContain("Macro not found", loan + Read(outDir, "K1.htm"));
+            Assert.Contains("<td>Surname</td><td>surname</td><td>char</td>", Read(outDir, "K1.htm"));
 
             Assert.Contains("The clerk lends a book.", Read(outDir, "uc_8.htm"));
             Assert.Contains("<img src='diagrams/CdeU_8.jpg'>", Read(outDir, "ucd_8.htm"));

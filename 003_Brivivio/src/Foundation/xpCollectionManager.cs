@@ -80,11 +80,12 @@ namespace Brivivio.Foundation
 
         #region From strings
         /// <summary>
-        /// "key=value;key=value..." into a Hashtable (see xpString.ToHashtable).
+        /// "key=value&amp;key=value..." (a query string, as TxpOpWData.CallerParam holds) into a
+        /// Hashtable (see xpString.ToHashtable).
         /// </summary>
         public static Hashtable GetHashtableFromString(string aStr)
         {
-            return GetHashtableFromString(aStr, ';');
+            return GetHashtableFromString(aStr, '&');
         }
 
         public static Hashtable GetHashtableFromString(string aStr, char aSep)

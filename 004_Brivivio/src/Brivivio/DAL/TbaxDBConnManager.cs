@@ -128,6 +128,8 @@ namespace Brivivio.DAL
 			FileInfo[] fI = dirInfo.GetFiles("*.config");
 			if (fI.Length == 0)
 				return;
+			// In name order, as Windows lists them: the first one read is the main connection.
+			Array.Sort(fI, (a, b) => StringComparer.OrdinalIgnoreCase.Compare(a.Name, b.Name));
 			
 			foreach (FileInfo f in fI)
 			{
