@@ -16,11 +16,11 @@ namespace Brivivio.BusinessMetaObjects
 			// checked on y first.
 			if( xa.PosIdx == ya.PosIdx )
 			{
-				if (ya.IsManualAdded)
+				if (ya.IsManualAdded && !xa.IsManualAdded)
 				{
 					return 1;
 				}
-				else if(xa.IsManualAdded)
+				else if(xa.IsManualAdded && !ya.IsManualAdded)
 				{
 					return -1;
 				}
