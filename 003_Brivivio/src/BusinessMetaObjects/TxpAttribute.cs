@@ -360,7 +360,7 @@ namespace Brivivio.BusinessMetaObjects
                 ParentsModelIDs.Add(_ModelID);
                 //TheClass could be null if this is a member-attribute
                 //inside a calling method
-                if (TheClass.TheUser != null && !Foundation.xpApp.IsConsoleApp)
+                if (TheClass != null && TheClass.TheUser != null && !Foundation.xpApp.IsConsoleApp)
                 {
                     //Read securities from GDB
                     IsVisibleFromSec = TheClass.TheUser.GetBoolDirectiveVal("AttrVisible_" + _ModelID);
@@ -613,7 +613,7 @@ namespace Brivivio.BusinessMetaObjects
             {
                 return xpString.ToString(_OldValue);
             }
-            set { this.Value = value; }
+            set { _OldValue = value; }
         }
         /// <value>Value as an OLD DateTime instance</value>
         public DateTime OldAsDateTime
@@ -774,7 +774,7 @@ namespace Brivivio.BusinessMetaObjects
                 {
                     s = aDelim + "0" + aDelim;
                 }
-                else if (Value == null)
+                else if (Value == null || Value == DBNull.Value)
                 {
                     s = TheClass.SQLBuilder.GetNULL4SQL();
                 }
@@ -988,7 +988,7 @@ namespace Brivivio.BusinessMetaObjects
                     }
                     break;
                 case TiSmartType.String:
-                    s = "'" + aValue.Replace("'", "''") + "'";
+                    s = "'" + aValue.Replace("''", "'").Replace("'", "''") + "'";
                     break;
                 case TiSmartType.PointedBLOB:
                     s = "'" + aValue.Replace("'", "''") + "'";
@@ -997,12 +997,11 @@ namespace Brivivio.BusinessMetaObjects
                     s = "'" + aValue.Replace("''", "'").Replace("'", "''") + "'";
                     break;
                 case TiSmartType.Integer:
-                    break;
                 case TiSmartType.Autoinc:
-                    break;
                 case TiSmartType.Float:
-                    break;
                 case TiSmartType.Currency:
+                    if (!xpString.IsNumber(aValue))
+                        s = "'" + aValue.Replace("''", "'").Replace("'", "''") + "'";
                     break;
                 case TiSmartType.EMail:
                     s = "'" + aValue.Replace("'", "''") + "'";
