@@ -1454,9 +1454,9 @@ public class TxpClass: IDisposable
     public void LastPage()
     {
         if (LinearPagination)
-            PageFirstRowNo = TotalOfRecords - (TotalOfRecords - PageSize) +1;
+            PageFirstRowNo = TotalOfRecords - (TotalOfRecords % PageSize) +1;
         else 
-            PageFirstRowNo = TotalOfRecords - (TotalOfRecords - PageSize);
+            PageFirstRowNo = TotalOfRecords - (TotalOfRecords % PageSize);
         IdActual = "";
         RefreshActualPage();
     }
@@ -1774,7 +1774,8 @@ public class TxpClass: IDisposable
                 try
                 {
                     SaveBLOBAttrs();
-                    if(aTriggerEvents) OnAfterPost(CurrentOperation);
+                    res = (this._LastOperResponse == "");
+                    if(res && aTriggerEvents) OnAfterPost(CurrentOperation);
             	}
             	catch(Exception e)
             	{
@@ -3127,7 +3128,7 @@ public class TxpClass: IDisposable
         _LastOperResponse = "";
         try
         {
-            String sql2 = this.MasterLink.GetMasterCondition(aIdMaster);
+            String sql2 = (this.MasterLink == null) ? "" : this.MasterLink.GetMasterCondition(aIdMaster);
 
             if (aIdMaster.Length == 0  || sql2.Length==0)
             {
