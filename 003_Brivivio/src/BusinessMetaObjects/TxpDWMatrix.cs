@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Text;
 using System.Data;
+using System.Web;
 using Brivivio.Foundation;
 
 namespace Brivivio.BusinessMetaObjects
@@ -165,7 +166,7 @@ namespace Brivivio.BusinessMetaObjects
 				HdrId = "HeadersFR";
 			}
 			int j = 0;
-			if (aIdx < TheClass.dwRows.Count-1)
+			if (aIdx < TheClass.dwCols.Count-1)
 			{
 				for (int i=0; i < TheClass.dwRows.Count; i++)
 				{
@@ -184,7 +185,7 @@ namespace Brivivio.BusinessMetaObjects
                 }
                 else
                 {
-				    aSB.Append(curCol.Headers[aIdx]);
+				    aSB.Append(HttpUtility.HtmlEncode(curCol.Headers[aIdx]));
                 }
 				aSB.Append("    </td>\n");
             }
@@ -276,7 +277,7 @@ namespace Brivivio.BusinessMetaObjects
                         aSB.Append("    <td class='RowHeader' align=center id='" + CellId + j.ToString() + aRowIdx.ToString() + "'>\n");
                     else
                         aSB.Append("    <td class='RowHeader' align=left id='" + CellId + j.ToString() + aRowIdx.ToString() + "'>\n");
-				    aSB.Append(this.Headers[i]);
+				    aSB.Append(HttpUtility.HtmlEncode(this.Headers[i]));
 				    j++;
                 }
 				aSB.Append("</td>");
@@ -302,7 +303,7 @@ namespace Brivivio.BusinessMetaObjects
                             aSB.Append("    <td class='Cell' align=center id='" + CellId + j.ToString() + aRowIdx.ToString() + "'>\n");
                         else
                             aSB.Append("    <td class='Cell' align=right  id='" + CellId + j.ToString() + aRowIdx.ToString() + "'>\n");
-                        aSB.Append(s);
+                        aSB.Append(HttpUtility.HtmlEncode(s));
                         aSB.Append("    </td>\n");
                         j++;
                     }
