@@ -137,7 +137,10 @@ namespace Brivivio.BusinessMetaObjects
 
 			foreach (TxpAttribute c in ColsMaster)
 			{
-				result = result + c.AsString + ";";
+				if (c != null)
+				{
+					result = result + c.AsString + ";";
+				}
 			}
 			if (result.Replace(";","") == "")
 			{
