@@ -33,7 +33,10 @@ namespace Brivivio.BusinessMetaObjects
 		}
 		~TxpPK()
 		{
-			xClass.PK = null;
+			if (xClass != null && xClass.PK == this)
+			{
+				xClass.PK = null;
+			}
 			xClass = null;
 		}
 		/// <summary>
@@ -70,11 +73,11 @@ namespace Brivivio.BusinessMetaObjects
 				lAttr = (TxpAttribute)lEnum.Current;
 				if (aUseNameForCode)
 				{
-					lSB.AppendFormat(" ({0}.{1} = {2}) AND", xClass.NameForCode, lAttr.RealName, lAttr.Value);
+					lSB.AppendFormat(" ({0}.{1} = {2}) AND", xClass.NameForCode, lAttr.RealName, lAttr.GetValue4SQLWHERE());
 				}
 				else
 				{
-					lSB.AppendFormat(" ({0}.{1} = {2}) AND",  xClass.TableName, lAttr.RealName, lAttr.Value);
+					lSB.AppendFormat(" ({0}.{1} = {2}) AND",  xClass.TableName, lAttr.RealName, lAttr.GetValue4SQLWHERE());
 				}
 			}
 			int lDim = lSB.Length - 4;
@@ -303,7 +306,7 @@ namespace Brivivio.BusinessMetaObjects
 			{
 				if (!lAttr.IsNull)
 				{
-					xClass.AddCustomSQLCondition(lAttr.FieldNameForCondition + " = " + lAttr.AsString);
+					xClass.AddCustomSQLCondition(lAttr.FieldNameForCondition + " = " + lAttr.GetValue4SQLWHERE());
 				}
 			}
 		}
