@@ -43,7 +43,7 @@ namespace Brivivio.DAL
             // Create New connection to the database
             TxpDBConnection vDBConn = CreateNewConnection(FullFileName, JustFileName);
                         
-            if ( vDBConn != null)
+            if ( vDBConn != null && !this.Conns.ContainsKey(vDBConn.Name.ToLower()))
                 this.Conns.Add(vDBConn.Name.ToLower(), vDBConn);
         }
 
@@ -131,6 +131,8 @@ namespace Brivivio.DAL
                 else 
                     vDBCxHolder = new TxpDBConnectionHolder(this.ConnsCreated, vDBConn);
             }
+            // The holder's connection is new, so it takes the name that FindConnsCreated looks for.
+            vDBCxHolder.Cx.Name = vDBConn.Name;
 
             return vDBCxHolder.Cx;
         }
@@ -139,8 +141,8 @@ namespace Brivivio.DAL
         {
             for( int i=0; i < this.ConnsCreated.Count; i++)
             {
-                // Exact, case-sensitive match on Name, unlike the lower-cased lookup in Conns.
-                if (((TxpDBConnectionHolder)this.ConnsCreated[i]).Cx.Name == aCxName)
+                // Case-insensitive match on Name, like the lower-cased lookup in Conns.
+                if (String.Equals(((TxpDBConnectionHolder)this.ConnsCreated[i]).Cx.Name, aCxName, StringComparison.OrdinalIgnoreCase))
                     return (TxpDBConnectionHolder)this.ConnsCreated[i];
             }
 
