@@ -507,7 +507,7 @@ namespace Brivivio.DAL
 				DataSet lDS = this.LoadDataSet(aSQL);
 
 				// A single column gives its first cell, or "" when there are no rows. Several
-				// columns give the first row as an object array, which needs at least one row.
+				// columns give the first row as an object array, or null when there are no rows.
 				if (lDS.Tables[0].Columns.Count == 1)
 				{
 					if (lDS.Tables[0].Rows.Count != 0)
@@ -517,6 +517,9 @@ namespace Brivivio.DAL
 				}
 				else
 				{
+					if (lDS.Tables[0].Rows.Count == 0)
+						return null;
+
 					object[] result = new object[lDS.Tables[0].Columns.Count];
 
 					for (int i = 0 ; i < lDS.Tables[0].Columns.Count ; i++)
