@@ -743,10 +743,10 @@ namespace Brivivio.DAL
 			string aScript = "";
 			string[] parts = aFieldsDef.Split('#');
 			
-			for( int i = 1; i < parts.Length; i = i + 2 )
+			for( int i = 1; i + 1 < parts.Length; i = i + 2 )
 			{
 				aScript += parts[i] + " " + GetDBDataTypeFromString( parts[i + 1] );   // we expect #x1 DateTime x2 double #
-				if( i < ( parts.Length - 2 ) )
+				if( i + 3 < parts.Length )
 					aScript += ",\n";
 			}
 
