@@ -148,15 +148,25 @@ namespace Brivivio.DTS
 				this.SourceXLSQL);
 		}
 
+		private static readonly object ProcessLockSync = new object();
+		private Thread LockThread;
+
 		private void LockProcess()
 		{
 			int i = 0;
-			while (Brivivio.Foundation.xpApp.ProcessLocked.ContainsKey(this.TableToUploadData)){
-				if (i>999999999)
-					break;
+			while (true){
+				lock (ProcessLockSync)
+				{
+					if (LockThread != Thread.CurrentThread)
+						return;
+					if (i>999999999 || !Brivivio.Foundation.xpApp.ProcessLocked.ContainsKey(this.DataTableTarget))
+					{
+						Brivivio.Foundation.xpApp.ProcessLocked[this.DataTableTarget] = "1";
+						return;
+					}
+				}
 				i++;
 			}
-			Brivivio.Foundation.xpApp.ProcessLocked[this.TableToUploadData] = "1";
 		}
 
 		private static string EscapeSqlLiteral(string aValue)
@@ -200,11 +210,25 @@ namespace Brivivio.DTS
 			else
 			{
 				SheetName=aSheetName+"$";
+				// The columns are read only where GetCreateTableFields needs them.
+				if (TryToFindTheFieldNames && CreateTableFields.Length == 0)
+				{
+					OleDbConnection cxCols = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0; Data Source="+ XLFileName + ";Extended Properties=Excel 8.0");
+					cxCols.Open();
+					try
+					{
+						GetColumns(cxCols, SheetName);
+					}
+					finally
+					{
+						cxCols.Close();
+					}
+				}
 			}
 
 			// With RowBeginData 3, ColBeginData "A" and ColEndData "Z", this gives "Select * from
 			// [Sheet1$A2:Z]".
-			if (axlSQL)
+			if (axlSQL && !AllowSimultaneousLoads)
 				SheetName = "Select * from ["+SheetName.Replace("'","")
 					+ColBeginData+(RowBeginData-1).ToString()+":"+ColEndData+"]";
 
@@ -222,8 +246,8 @@ namespace Brivivio.DTS
 				.GetSQLBuilder(new Random(DateTime.Now.Millisecond).Next().ToString());
 			
 			// The table definition comes from GetCreateTableFields, so ColNames and ColDataTypes
-			// must already be filled, which only GetSheetName does.
-			string cmdRecreateTable = cSql.GetSQLToPrepareTableToLoadData(TableToUploadData, 
+			// must already be filled, which the sheet name step above does.
+			string cmdRecreateTable = cSql.GetSQLToPrepareTableToLoadData(DataTableTarget, 
 				GetCreateTableFields(), !AllowSimultaneousLoads, AllowSimultaneousLoads, TheUser.IdUser);
 
 			// The lock is keyed by the target table name in xpApp.ProcessLocked. The wait lasts at
@@ -231,8 +255,15 @@ namespace Brivivio.DTS
 			if (!AllowSimultaneousLoads)
 			{
 				Thread thLock = new Thread(new ThreadStart(LockProcess));
+				LockThread = thLock;
 				thLock.Start();
-				thLock.Join(new TimeSpan(0,5,0));
+				if (!thLock.Join(new TimeSpan(0,5,0)))
+				{
+					lock (ProcessLockSync)
+					{
+						LockThread = null;
+					}
+				}
 			}
 			try
 			{
@@ -278,7 +309,10 @@ namespace Brivivio.DTS
 			{
 				// Removes the lock entry even when the load failed, letting a waiting LockProcess
 				// go on.
-				Brivivio.Foundation.xpApp.ProcessLocked.Remove(this.TableToUploadData);
+				lock (ProcessLockSync)
+				{
+					Brivivio.Foundation.xpApp.ProcessLocked.Remove(this.DataTableTarget);
+				}
 			}
 
 			return ! this.OperWithError;
@@ -321,7 +355,7 @@ namespace Brivivio.DTS
 		
 			// VALUES without a column list is positional, so the sheet's column order must match
 			// the table's.
-			string cmdInsert = "INSERT INTO "+TableToUploadData+" VALUES (";
+			string cmdInsert = "INSERT INTO "+DataTableTarget+" VALUES (";
 			System.Text.StringBuilder sb = new System.Text.StringBuilder(4096);
 			for (int i=0;i<ds.Tables[0].Rows.Count;i++)   // ROWS
 			{
@@ -356,12 +390,17 @@ namespace Brivivio.DTS
 			}
 			TheUser.LogInfo(this.Id + "INSERTS Created.");		
 			encolaScript(sb.ToString());
-			if (DBExec != null)
+			System.Threading.Thread worker;
+			lock (this)
+			{
+				worker = this.DBExec;
+			}
+			if (worker != null)
 			{
 				TheUser.LogInfo(this.Id + "Waiting DBExec to complete...");		
 				// Waits for the worker so that Load reads OperWithError only after every queued
 				// batch has run.
-				this.DBExec.Join();
+				worker.Join();
 				TheUser.LogInfo(this.Id + "DBExec completed.");		
 			}
 		}
@@ -389,9 +428,16 @@ namespace Brivivio.DTS
 				}
 			}
 			
-			if (! this.DBExec.IsAlive)
+			lock (this)
 			{
-				DBExec.Start();
+				if (DBExec == null)
+				{
+					DBExec = new System.Threading.Thread(new ThreadStart(this.execScripts));
+				}
+				if (! this.DBExec.IsAlive)
+				{
+					DBExec.Start();
+				}
 			}
 		}
 
@@ -402,11 +448,16 @@ namespace Brivivio.DTS
 		private void execScripts()
 		{
 			TxpDBConnection TheCx = Brivivio.Foundation.xpApp.GetMainDBConnection();
-			while (scripts.Count>0)
+			while (true)
 			{
 				string aScript;
 				lock (this) 
 				{
+					if (scripts.Count == 0)
+					{
+						this.DBExec = null;
+						return;
+					}
 					aScript = (string)scripts.Dequeue();
 				}
 
@@ -419,15 +470,17 @@ namespace Brivivio.DTS
 				catch (Exception ex)
 				{
 					TheUser.LogError(this.Id + "Error executing INSERTS: "+ex.Message);
-					DBExec = null;
 					this.OperWithError = true;
 					this.Errors.Add("Error exec INSERTS: "+aScript);
 
-					throw ex;
+					lock (this)
+					{
+						DBExec = null;
+					}
+					return;
 				}
 				TheUser.LogInfo(this.Id + "Script Executed.");
 			}
-			this.DBExec = null;
 		}
 
 		private void ExecDTSPack(string aConnectionString, bool axlSQL)
