@@ -69,6 +69,25 @@ namespace Brivivio.Foundation
 		}
 
 		/*****************************************************************************/
+		/* JsEsc - texto seguro dentro de un literal JavaScript */
+		/*****************************************************************************/
+		private static string JsEsc(string s)
+		{
+			if (s == null)
+				return "";
+			StringBuilder sb = new StringBuilder(s.Length);
+			foreach (char ch in s)
+			{
+				if (ch == '\\' || ch == '\'' || ch == '"' || ch == '<' || ch == '>' || ch == '&' ||
+					ch < ' ' || ch == '\u2028' || ch == '\u2029')
+					sb.Append("\\u" + ((int)ch).ToString("x4"));
+				else
+					sb.Append(ch);
+			}
+			return sb.ToString();
+		}
+
+		/*****************************************************************************/
 		/* SetPermissions */
 		/*****************************************************************************/
 		public void SetPermissions(bool aCanUpdate, bool aCanInsert, bool aCanDelete, bool aShowCmdBar)
@@ -95,15 +114,15 @@ namespace Brivivio.Foundation
 			// Finalmente: MUY Importante: Pasarle la información del Usuario como aquí:
 			script.Append(" fxpTheClass.theUser.id = "        + TheUser.IdUser      + ";");
 			script.Append(" fxpTheClass.theUser.idRol = "     + TheUser.IdRol       + ";");
-			script.Append(" fxpTheClass.theUser.firstName = '"+ TheUser.FirstName   + "';");
-			script.Append(" fxpTheClass.theUser.lastName  = '"+ TheUser.LastName    + "';");
-			script.Append(" fxpTheClass.theUser.fullName  = '"+ TheUser.FirstName + " " 
-								                               + TheUser.LastName    + "';");
+			script.Append(" fxpTheClass.theUser.firstName = '"+ JsEsc(TheUser.FirstName)   + "';");
+			script.Append(" fxpTheClass.theUser.lastName  = '"+ JsEsc(TheUser.LastName)    + "';");
+			script.Append(" fxpTheClass.theUser.fullName  = '"+ JsEsc(TheUser.FirstName) + " " 
+								                               + JsEsc(TheUser.LastName)    + "';");
 			if ( TheUser.ImageURL.Length == 0 )
 			{
 				TheUser.GetUserImageURL();
 			}
-			script.Append(" fxpTheClass.theUser.imageURL  = '"+ TheUser.ImageURL    + "';");
+			script.Append(" fxpTheClass.theUser.imageURL  = '"+ JsEsc(TheUser.ImageURL)    + "';");
 			// Y el document también:
 			script.Append("	fxpTheClass.document = document;\n");
 
