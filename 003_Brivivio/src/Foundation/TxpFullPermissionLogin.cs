@@ -35,6 +35,9 @@ namespace Brivivio.Foundation
 
         [DllImport("advapi32.dll", CharSet = CharSet.Auto, SetLastError = true)]
         static extern int DuplicateToken(IntPtr ExistingTokenHandle, int ImpersonationLevel, ref IntPtr DuplicateTokenHandle);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        static extern bool CloseHandle(IntPtr hObject);
         #endregion
 
         ///<summary>
@@ -44,17 +47,30 @@ namespace Brivivio.Foundation
         {
             IntPtr dupeTokenHandle = new IntPtr(0);
             IntPtr tokenHandle = new IntPtr(0);
+            WindowsImpersonationContext context = null;
             if (LogonUser(aUID,						// User name
                             aDomain,					// domain or server
                             aPWD,						// password
                             LOGON32_LOGON_NETWORK,		// logon type
                             LOGON32_PROVIDER_DEFAULT,	// logon provider
                             ref tokenHandle)) 
+            {
                 if (DuplicateToken(tokenHandle,
                                    /*SecurityImpersonation*/LOGON32_LOGON_INTERACTIVE,
                                    ref dupeTokenHandle) != 0)
-                 return new WindowsIdentity(dupeTokenHandle).Impersonate();
-            return null;
+                {
+                    try
+                    {
+                        context = new WindowsIdentity(dupeTokenHandle).Impersonate();
+                    }
+                    finally
+                    {
+                        CloseHandle(dupeTokenHandle);
+                    }
+                }
+                CloseHandle(tokenHandle);
+            }
+            return context;
         }
 
         /// <summary>
