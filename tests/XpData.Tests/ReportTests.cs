@@ -63,6 +63,15 @@ namespace XpData.Tests
         }
 
         [Fact]
+        public void X13_DataSetSQL_QuotedFieldValueWithApostrophe()
+        {
+            TxpUser user = StartWithStaff();
+            XpEnv.MainCx().ExecSQL("INSERT INTO xpdata_emp VALUES ('Dan', 'Men''s', 200, '2020-01-02')");
+            Assert.True(new TStaffReport(user).CreateReport(null));
+            Assert.Contains("<h2>Men's</h2><i>Dan</i><h2>Sales</h2>", File.ReadAllText(user.PathTempForWebAccess + "StaffList/StaffList.htm"));
+        }
+
+        [Fact]
         public void X13_DeclaredDataSetField_OutsideForEach_ShowsFirstRow()
         {
             TxpUser user = StartWithStaff();

@@ -277,9 +277,25 @@ namespace Brivivio.Foundation
             while (enumerator.MoveNext())
             {
                 TxpDeclaredDataSet aDDS = (TxpDeclaredDataSet) enumerator.Value;
-                ReplaceMacros(ref aDDS.SQL);
+                ReplaceMacrosForSql(ref aDDS.SQL);
                 aDDS.Open();
             }
+        }
+
+        /// <summary>
+        /// ReplaceMacros for SQL text: a macro that stands between quotes gets its value with the
+        /// quotes doubled, so it stays one SQL string.
+        /// </summary>
+        public void ReplaceMacrosForSql(ref string aStr)
+        {
+            aStr = new Regex(@"(?<=')%%[^%']+?%%(?=')").Replace(aStr, new MatchEvaluator(this.ReplaceMacroForSql));
+            ReplaceMacros(ref aStr);
+        }
+
+        private string ReplaceMacroForSql(Match m)
+        {
+            string aValue = ReplaceMacro(m);
+            return aValue == null ? aValue : aValue.Replace("'", "''");
         }
 
         public TxpDeclaredDataSet GetDeclaredDataSets(string aName)

@@ -124,7 +124,7 @@ namespace Brivivio.Reports
             // from enclosing loops.
             SQL = SQLOri;
             if (MacroParser != null)
-               MacroParser.ReplaceMacros(ref SQL);
+               MacroParser.ReplaceMacrosForSql(ref SQL);
             Open();
          }
 
