@@ -43,6 +43,10 @@ namespace Xp.Tests
             TxpUser off = new TxpUser("off", "default");
             Assert.False(off.CheckUser(off.GetPwdHashed("a"), ""));
             Assert.Equal("Invalid user.", off.LastLogMessage);
+            // A new e-mail leaves the account disabled.
+            Assert.True(off.ChangeEMail("old@example.com"));
+            Assert.Contains("email='old@example.com'\tidrol='2' enabled='0'", File.ReadAllText(xpApp.PathSecurityUsersFile));
+            Assert.False(new TxpUser("off", "default").CheckUser(off.GetPwdHashed("a"), ""));
         }
 
         [Fact]

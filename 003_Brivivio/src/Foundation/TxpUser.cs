@@ -1330,7 +1330,7 @@ namespace Brivivio.Foundation
             string ln = line.Trim().ToLower();
             int m = ln.IndexOf("uid='" + implC + "'", 12);
             if (m > -1) {
-              line = "\t<user id='" + this.IdUser + "'\tuid='" + this.UID + "'\tfirstname='" + this.FirstName + "'\tlastname='" + this.LastName + "'\temail='" + aNewEMail + "'\tidrol='" + this.IdRol + "' enabled='1'/>";
+              line = "\t<user id='" + this.IdUser + "'\tuid='" + this.UID + "'\tfirstname='" + this.FirstName + "'\tlastname='" + this.LastName + "'\temail='" + aNewEMail + "'\tidrol='" + this.IdRol + "' enabled='" + (this.Enabled ? "1" : "0") + "'/>";
               aSource[i] = line;
               xpCollectionManager.SaveToFile(this, aSource, f.FullName);
               // ahora se realiza el update en la base de datos.
@@ -1374,7 +1374,7 @@ namespace Brivivio.Foundation
             string ln = line.Trim().ToLower();
             int m = ln.IndexOf("uid='" + implC + "'", 12);
             if (m > -1) {
-              line = "\t<user id='" + this.IdUser + "'\tuid='" + this.UID +"'\tfirstname='" + this.FirstName + "'\tlastname='" + this.LastName + "'\temail='" + this.email + "'\tidrol='" + this.IdRol + "' enabled='1'/>";
+              line = "\t<user id='" + this.IdUser + "'\tuid='" + this.UID +"'\tfirstname='" + this.FirstName + "'\tlastname='" + this.LastName + "'\temail='" + this.email + "'\tidrol='" + this.IdRol + "' enabled='" + (this.Enabled ? "1" : "0") + "'/>";
               aSource[i] = line;
               xpCollectionManager.SaveToFile(this, aSource, f.FullName);
               AppLogger.LogInfo("User data changed on XML OK");
