@@ -77,12 +77,10 @@ namespace Brivivio.Foundation
 
         /// <summary>
         /// Runs on the background thread and sends every pending event as one batch of procedure
-        /// calls. If ExecSQL throws, Flushing stays true and the events are kept, so no later flush
-        /// starts.
+        /// calls. If ExecSQL throws, the events are kept and go out with the next batch.
         /// </summary>
         private static void WriteEvents()
         {
-            TxpDBConnection theConnection = xpApp.GetMainDBConnection();
             StringBuilder theSQL = new StringBuilder();
             foreach (TxpEvent theEvent in EventsToFlush)
             {
@@ -92,9 +90,18 @@ namespace Brivivio.Foundation
                                  EscapeSQL(theEvent.Category) + "' , '" + EscapeSQL(theEvent.Event) + "' , '" + EscapeSQL(theEvent.EventSubject) + "' , '" + 
                                  EscapeSQL(theEvent.TheUser) + "' , '" + EscapeSQL(theEvent.TheUserName) + "' , '" + EscapeSQL(theEvent.RemoteHost) + "'\n" );
             }
-            theConnection.ExecSQL(theSQL.ToString());
-            EventsToFlush.Clear();
-            Flushing = false;
+            try
+            {
+                TxpDBConnection theConnection = xpApp.GetMainDBConnection();
+                theConnection.ExecSQL(theSQL.ToString());
+                EventsToFlush.Clear();
+            }
+            catch (Exception)
+            {
+                // The events stay in EventsToFlush and are sent with the next batch.
+            }
+            lock (syncRoot)
+                Flushing = false;
         }
 
         /// <summary>
@@ -107,6 +114,8 @@ namespace Brivivio.Foundation
             {
                 lock (syncRoot)
                 {
+                    if (Flushing)
+                        return;
                     // Events are moved, not copied, so each event is written once.
                     EventsToFlush.AddRange(Events);
                     Events.Clear();
