@@ -253,8 +253,9 @@ namespace Brivivio.UI {
 
 	public sealed class xpDlgGetDataManager {
 		/// <summary>
-		/// Static field: it holds the last dialog initialised by any caller.
+		/// Thread-static field: it holds the last dialog initialised on the current thread.
 		/// </summary>
+		[ThreadStatic]
 		public static TxpDlgGetData dlg;
 		
 		public static void InitDialog(TxpUser aUser, string aDlgID) {
