@@ -99,6 +99,7 @@ namespace Brivivio.DAL
 		public TbaxDBConnManager()
 		{
 			sydanoIDDAL.activate = 1;
+			this.connections = new Dictionary<string, TbaxDBConnection>();
 			this.pathsDBCx = null;
 		}
 
@@ -257,6 +258,7 @@ namespace Brivivio.DAL
 			string IdDb = Path.GetFileNameWithoutExtension(aFileName).ToLower();
 			string cxString = readCxString(aFileName);
 			cxString = sydanoString.removeUntil(cxString, ";", true);
+			cxString = cxString.Replace("%%AppPath%%", sydanoAppCfg.path);
 			TbaxDBConnection cx;
 			this.connections.TryGetValue(IdDb, out cx);
 
