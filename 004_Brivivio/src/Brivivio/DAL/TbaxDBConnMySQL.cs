@@ -147,7 +147,7 @@ namespace Brivivio.DAL
 			if (aType == "string")					return MySqlDbType.VarChar;
 			if (aType == "datetime")				return MySqlDbType.DateTime;
 			if (aType == "float")					return MySqlDbType.Float;
-			if (aType == "double")					return MySqlDbType.Float;
+			if (aType == "double")					return MySqlDbType.Double;
 			if (aType == "text")					return MySqlDbType.Text;
 			if (aType == "bigint")					return MySqlDbType.Int64;
 			if (aType == "money")					return MySqlDbType.Decimal;
