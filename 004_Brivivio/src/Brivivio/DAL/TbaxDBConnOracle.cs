@@ -114,7 +114,7 @@ namespace Brivivio.DAL
             if (oracleCol.Contains(nm)) {
                 parameter = oracleCol[nm];
                 // Actualizar los valores
-                OracleDbType aType2 = getOracleDbType(aType);
+                OracleDbType aType2 = getOracleDbType(aType, aValue);
                 if (parameter.OracleDbType != aType2)
                     parameter.OracleDbType = aType2;
                 if (parameter.Size != aSize)
@@ -171,8 +171,8 @@ namespace Brivivio.DAL
                 case OracleDbType.Long:                 return typeof(int);
                 case OracleDbType.Date:                 return typeof(DateTime);
                 case OracleDbType.TimeStamp:            return typeof(DateTime);
-                case OracleDbType.Decimal:              return typeof(float);
-                case OracleDbType.Double:               return typeof(float);
+                case OracleDbType.Decimal:              return typeof(decimal);
+                case OracleDbType.Double:               return typeof(double);
                 case OracleDbType.Int16:                return typeof(short);
                 case OracleDbType.Int32:                return typeof(int);
                 case OracleDbType.Int64:                return typeof(long);
