@@ -93,6 +93,8 @@ namespace BaxData.Tests
             Assert.Null(cx.get1RecordInDict("SELECT name FROM bd_s7 WHERE id = @id", 99));
             Assert.Equal(1, cx.execScalar("SELECT COUNT(*) FROM bd_s7 WHERE born >= @d", new DateTime(2022, 1, 1)));
             Assert.Equal(2, cx.getTotalRowsOfTable("bd_s7"));
+            Assert.Equal(2.5m, Convert.ToDecimal(cx.get1Value("SELECT @x", 2.5m)));
+            Assert.Equal(1.2345678901234m, Convert.ToDecimal(cx.get1Value("SELECT @x", 1.2345678901234)));
 
             DataSet ds = cx.loadDataSet("SELECT id, name FROM bd_s7 WHERE id > @id ORDER BY id", 0);
             Assert.Equal(2, ds.Tables[0].Rows.Count);

@@ -215,7 +215,7 @@ namespace Brivivio.DAL
                 }
                 catch (Exception e)
                 {
-                    if (e.Message.IndexOf("Ejecute de nuevo la transacción") > -1 || e.Message.IndexOf("Rerun the transaction") > -1)
+                    if ((e.Message.IndexOf("Ejecute de nuevo la transacción") > -1 || e.Message.IndexOf("Rerun the transaction") > -1) && rerunCount < 2)
                     {
                         rerunCount++;
                         System.Threading.Thread.Sleep(500);
@@ -685,15 +685,15 @@ namespace Brivivio.DAL
                 case DbType.Boolean:
                     return typeof(int);
                 case DbType.Currency:
-                    return typeof(float);
+                    return typeof(decimal);
                 case DbType.Date:
                     return typeof(DateTime);
                 case DbType.DateTime:
                     return typeof(DateTime);
                 case DbType.Decimal:
-                    return typeof(float);
+                    return typeof(decimal);
                 case DbType.Double:
-                    return typeof(float);
+                    return typeof(double);
                 case DbType.Guid:
                     return typeof(string);
                 case DbType.Int16:
@@ -719,7 +719,7 @@ namespace Brivivio.DAL
                 case DbType.UInt64:
                     return typeof(ulong);
                 case DbType.VarNumeric:
-                    return typeof(float);
+                    return typeof(decimal);
                 case DbType.AnsiStringFixedLength:
                     return typeof(string);
                 case DbType.StringFixedLength:
@@ -765,7 +765,12 @@ namespace Brivivio.DAL
                 case TiSmartType.Currency:
                 case TiSmartType.Boolean:
                 case TiSmartType.Percentage:
-                    return aVal.Replace("'", "").Replace(";", string.Empty);
+                    string numVal = aVal.Replace("'", "").Replace(";", string.Empty);
+                    if (!System.Text.RegularExpressions.Regex.IsMatch(numVal, @"^[-+]?[0-9A-Za-z.]*([eE][-+]?[0-9]+)?$"))
+                    {
+                        throw new TbaxException("Invalid value for getValue4SQL {0}.", aType.ToString());
+                    }
+                    return numVal;
                 case TiSmartType.DateTime:
                 case TiSmartType.Date:
                 case TiSmartType.Time:
@@ -812,11 +817,11 @@ namespace Brivivio.DAL
                     string dbms = this.dbms;
                     if (dbms == "Oracle")
                     {
-                        return String.Format("TO_DATE('{0:yyyy/MM/dd}', 'YYYY/MM/DD')", dt);
+                        return String.Format("TO_DATE('{0:yyyy/MM/dd HH:mm:ss}', 'YYYY/MM/DD HH24:MI:SS')", dt);
                     }
                     else //SQLServer/MS_SQL_SERVER
                     {
-                        return String.Format("{0}{1:yyyy/MM/dd}{2}", useQuotes, dt, useQuotes);
+                        return String.Format("{0}{1:yyyy/MM/dd HH:mm:ss}{2}", useQuotes, dt, useQuotes);
                     }
                 case "string":
                     return useQuotes + sydanoString.getStringSafeForSQL(valStr) + useQuotes;
@@ -832,9 +837,13 @@ namespace Brivivio.DAL
             {
                 return "bigint";
             }
-            else if (aType == typeof(int))
+            else if (aType == typeof(int) || aType == typeof(short) || aType == typeof(byte))
             {
                 return "int";
+            }
+            else if (aType == typeof(decimal))
+            {
+                return "double";
             }
             else if (aType == typeof(float))
             {
@@ -975,7 +984,7 @@ namespace Brivivio.DAL
 
         public virtual void addOutParam(DbCommand aCmd, string aName, object aValue)
         {
-            this.specificAddParam(aCmd, aName, aValue.GetType(), aValue, ParameterDirection.Output);
+            this.specificAddParam(aCmd, aName, aValue == null ? typeof(System.DBNull) : aValue.GetType(), aValue, ParameterDirection.Output);
         }
 
         public virtual void addOutParam(DbCommand aCmd, string aName, string aType)
@@ -1236,7 +1245,9 @@ FROM	{0} loadTable (NOLOCK)
         }
         private string cleanDataForJSON(string aStr)
         {
+            aStr = aStr.Replace("\\", "\\\\");
             aStr = aStr.Replace("\"", "\\\"");
+            aStr = aStr.Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t");
             return aStr;
         }
 
@@ -1246,7 +1257,7 @@ FROM	{0} loadTable (NOLOCK)
             DataTable dt = aDataSet.Tables[aTblIdx];
             string coma = string.Empty;
             sbJSON.Append(@"[");
-            for (int i = 0; i < dt.Rows.Count; i++)
+            for (int i = 0; i < 1; i++)
             {
                 string com = string.Empty;
                 sbJSON.Append(coma);
@@ -1416,17 +1427,18 @@ FROM	{0} loadTable (NOLOCK)
             {
                 if (keyValPar.Length > 0)
                 {
-                    string[] wKeyVal = keyValPar.Split('=');
+                    string[] wKeyVal = keyValPar.Split(new[] { '=' }, 2);
                     string colName = sydanoString.getStrAsValidVarName(wKeyVal[0]);
                     if (campos.IndexOf("," + colName, StringComparison.OrdinalIgnoreCase) == -1)
                     {
                         campos = campos + "\n" + "," + colName;
                         valores = valores + "\n" + ",'";
-                        string val = sydanoString.getStringSafeForSQL(wKeyVal[1]);
-                        if (wKeyVal[1].Length > 3000)
+                        string val = wKeyVal.Length > 1 ? wKeyVal[1] : string.Empty;
+                        if (val.Length > 3000)
                         {
                             val = val.Substring(0, 2998);
                         }
+                        val = sydanoString.getStringSafeForSQL(val);
                         valores = valores + val + "'";
                     }
                 }
