@@ -34,17 +34,20 @@ namespace Brivivio.DAL {
         
         private static void doMonitorEnqueueOp() {
             while (true) {
-                if        (endNow) {
-                    doFlushQueue();
-                    break;
-                } else if (numOfScripts > 0) {
-                    // lastFlush starts at DateTime.MinValue, so the first poll that sees a script
-                    // flushes at once.
-                    var elapsed = DateTime.Now - lastFlush;
-                    if (numOfScripts > sydanoAppCfg.logNumOfSQLLogInsertsBeforeApply || elapsed.TotalSeconds > sydanoAppCfg.logNumOfSecsBeforeApplySQLLogsInserts) {
+                try {
+                    if        (endNow) {
                         doFlushQueue();
-                        lastFlush = DateTime.Now;
+                        break;
+                    } else if (numOfScripts > 0) {
+                        // lastFlush starts at DateTime.MinValue, so the first poll that sees a script
+                        // flushes at once.
+                        var elapsed = DateTime.Now - lastFlush;
+                        if (numOfScripts > sydanoAppCfg.logNumOfSQLLogInsertsBeforeApply || elapsed.TotalSeconds > sydanoAppCfg.logNumOfSecsBeforeApplySQLLogsInserts) {
+                            doFlushQueue();
+                            lastFlush = DateTime.Now;
+                        }
                     }
+                } catch (Exception) {
                 }
                 
                 Thread.Sleep (500);
@@ -69,11 +72,15 @@ namespace Brivivio.DAL {
         
         private static void doFlushQueue() {
             // The lock is held while SQL runs, so doAddScript and doFlushNow wait for the whole
-            // flush. Lists are cleared only after execLst returns.
+            // flush. Lists are cleared after execLst returns or throws.
             lock (scriptsByCxName) {
                 foreach (var kvPair in scriptsByCxName) {
-                     execLst (kvPair.Key, kvPair.Value);
-                     kvPair.Value.Clear();
+                     try {
+                         execLst (kvPair.Key, kvPair.Value);
+                     } finally {
+                         numOfScripts -= kvPair.Value.Count;
+                         kvPair.Value.Clear();
+                     }
                 }   
                 numOfScripts = 0;
             }
