@@ -20,7 +20,7 @@ namespace Brivivio.foundation{
             {
                 watcher = new FileSystemWatcher(dir2Monitor);
                 // Only last-write changes are reported for Changed events.
-                watcher.NotifyFilter = NotifyFilters.LastWrite;
+                watcher.NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName;
                 watcher.Created += aFileCreatedEvent;
                 watcher.Deleted += aFileDeletedEvent;
                 watcher.Renamed += aFileRenamedEvent;
