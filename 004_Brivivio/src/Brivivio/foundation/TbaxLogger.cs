@@ -23,6 +23,7 @@ namespace Brivivio.foundation {
         private LogMethod logMethod;
         private Thread wt;
         private Thread wtReq;
+        private readonly object flushLock = new object();
         private string pathLog = string.Empty;
         internal string fullLogFileName = string.Empty;
         private string serviceQueuePath;
@@ -213,7 +214,7 @@ namespace Brivivio.foundation {
         }
 
         /// <summary>
-        /// Runs the flush on the caller's thread, alongside any running worker.
+        /// Runs the flush on the caller's thread, one at a time with any running worker.
         /// </summary>
         internal void flushLogs() {
             doFlushLogsMsgs();
@@ -225,17 +226,28 @@ namespace Brivivio.foundation {
         }
 
         private void doFlushLogsMsgs() {
-            if (onSaveLogMsgsCustom!=null)
-                doFlushLogsMsgsGeneric(queueMsgs, onSaveLogMsgsCustom, false, false);
-            else
-                this.doFlushLogsMsgsGeneric(queueMsgs, this.saveMsg, false, false);
-            // Clears the handle so the next enqueue starts a new worker.
+            lock (flushLock) {
+                if (onSaveLogMsgsCustom!=null)
+                    doFlushLogsMsgsGeneric(queueMsgs, onSaveLogMsgsCustom, false, false);
+                else
+                    this.doFlushLogsMsgsGeneric(queueMsgs, this.saveMsg, false, false);
+            }
+            // When run by the worker, clears the handle so the next enqueue starts a new worker.
             lock (this)
-                wt = null;
+                if (wt == Thread.CurrentThread)
+                    wt = null;
         }
 
         private void doFlushQueueReq() {
-            this.doFlushLogsMsgsGeneric(queueReqs, saveReq, true, true);
+            while (true) {
+                string reqMsg;
+                lock (queueReqs) {
+                    if (queueReqs.Count == 0)
+                        break;
+                    reqMsg = queueReqs.Dequeue();
+                }
+                saveReq(reqMsg);
+            }
             lock (this)
                 wtReq = null;
         }
@@ -539,7 +551,7 @@ namespace Brivivio.foundation {
             // Header fields are app, sequential id, time, ticks, delta ticks, kind and context,
             // separated by "|". The engine reads fields 2 and 5 by position, so their order must
             // stay.
-            actualMsg = string.Format("{0}|{1}|{2}|{3}|{4}|{5}|{6}|{7}\r\n  {8}{9}\r\n", sydanoAppCfg.appName , secGUID.CurrentGuid, timeStr, tickCount.ToString("00000000000000000000"), timee.ToString("00000000000000000000"), aTypeOfInfo, contextInfo, sydanoDefaults.logMetadataMsgSeparator, actualSang, aMsg);
+            string actualMsg = string.Format("{0}|{1}|{2}|{3}|{4}|{5}|{6}|{7}\r\n  {8}{9}\r\n", sydanoAppCfg.appName , secGUID.CurrentGuid, timeStr, tickCount.ToString("00000000000000000000"), timee.ToString("00000000000000000000"), aTypeOfInfo, contextInfo, sydanoDefaults.logMetadataMsgSeparator, actualSang, aMsg);
             secGUID++;
             logEngine.enqueueMsg(actualMsg, aFlushNow);
             // Request messages also go to the per-session request queue.
