@@ -53,6 +53,8 @@ namespace Bax.Tests
 
             Directory.CreateDirectory(Path.Combine(queue, "logs"));
             new TbaxLoggerUtils(scripts + "/").convertLogsFileInPathIntoSQLScript(queue);
+            // A second run over the same queue folder converts nothing twice.
+            new TbaxLoggerUtils(scripts + "/").convertLogsFileInPathIntoSQLScript(queue);
 
             string script = File.ReadAllText(Directory.GetFiles(Path.Combine(scripts, "App"), "*.sql").Single());
             Assert.Contains("CREATE TABLE z_Log", script);

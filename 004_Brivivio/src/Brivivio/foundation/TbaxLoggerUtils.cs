@@ -95,12 +95,12 @@ namespace Brivivio.foundation {
     
     public void convertLogsFileInPathIntoSQLScript(string aPath) {
       string[] Entries =  Directory.GetFiles(aPath,"*.log");
-      foreach (string Entry in Entries)
+      foreach (string Entry in Entries) {
+        // A file copied on an earlier run is already in the script.
+        if (File.Exists(aPath + "\\logs\\" + Path.GetFileName(Entry))) continue;
         File.Copy(Entry, aPath + "\\logs\\" + Path.GetFileName(Entry));
-
-      Entries =  Directory.GetFiles(aPath + "\\logs","*.log");
-      foreach (string Entry in Entries)
-        convertLogFileIntoSQLScript(Entry);
+        convertLogFileIntoSQLScript(aPath + "\\logs\\" + Path.GetFileName(Entry));
+      }
     }
     
     private void convertLogFileIntoSQLScript(string aFileName) {
@@ -138,13 +138,14 @@ namespace Brivivio.foundation {
       string aMsgVals = string.Empty; //\n'cID','AAAA','AAAA',...,...
       foreach (string s in atrsary) {
         if (s.Length == 0) continue;
-        string[] kv = s.Split('=');
+        string[] kv = s.Split(new[] { '=' }, 2);
         string col = quoteSQLIdentifier(kv[0]);
         if (aMsgAttrs.IndexOf("," + col,StringComparison.OrdinalIgnoreCase) == -1) {
           aMsgAttrs += "\n," + col;
           aMsgVals += "\n,'";
-          string rs = sydanoString.getStringSafeForSQL(kv[1],true);
-          if (kv[1].Length > 3000) rs = rs.Substring(0,2998);
+          string v = kv.Length > 1 ? kv[1] : string.Empty;
+          if (v.Length > 3000) v = v.Substring(0,2998);
+          string rs = sydanoString.getStringSafeForSQL(v,true);
           aMsgVals += rs + "'";
         }
       }
