@@ -42,6 +42,10 @@ namespace Bax.Tests
             Assert.Equal("B", mp.replaceMacros("[if (1 == 2)]A[else]B[endif]"));
             Assert.Equal("yes in", mp.replaceMacros("[if ('x' <> 'y' && 2 > 1)]yes [if (0)]out[else]in[endif][endif]"));
             Assert.Equal("False", sydanoMath.evalIfCondition("'a' = 'b' or 1 > 2"));
+            // An HTML conditional comment after an if block is left as it is (it made the parser loop).
+            var lTask = System.Threading.Tasks.Task.Run(() => mp.replaceMacros("[if (1 == 1)]A[endif]<!--[if (gte mso 9)]>x<![endif]-->"));
+            Assert.True(lTask.Wait(10000));
+            Assert.Equal("A<!--[if (gte mso 9)]>x<![endif]-->", lTask.Result);
         }
 
         [Fact]

@@ -184,7 +184,9 @@ namespace Brivivio.foundation {
       }
       if (regexObjIFNOTComment.IsMatch(aStr)) {
         while (regexObjIFNOTComment.IsMatch(aStr)) {
-          aStr = getIFSentence(aStr).eval(aStr);
+          TbaxIfSentenceInfo ifSentence = getIFSentence(aStr);
+          if (ifSentence == null) break;
+          aStr = ifSentence.eval(aStr);
           if (captureIndentation) subjectString = aStr;
         }
         
@@ -204,31 +206,27 @@ namespace Brivivio.foundation {
         
         bool foundIf = false;
         for (Match MIF = regexObjIFELSE.Match(aStr);MIF.Success;MIF=MIF.NextMatch()) {
-          if (MIF.Value.StartsWith("[if")) {
-            foundIf = true;
+          if (!foundIf && MIF.Value.StartsWith("[if")) {
             if (MIF.Index <= 4)
               conditionalComment = false;
             else
               conditionalComment = (aStr.Substring(MIF.Index-4,4).IndexOf("<!--") > -1);
+            foundIf = !conditionalComment;
           }
           if (foundIf)
             lGrps.Add(MIF);
         }
+        if (lGrps.Count == 0) return null;
         TbaxIfSentenceInfo ifSentenceInfo = new TbaxIfSentenceInfo();
         ifSentenceInfo.setIsHTMLConditionalComment(conditionalComment);
         ifSentenceInfo.getIdx(lGrps,0);
         return ifSentenceInfo;
     }
 
-    const string cExp = @"(( |\t)*(\[endif\]|\[else\])(( |\t)*)\r\n)|\[endif\](( |\t)*)|\[else\](( |\t)*)";
+    const string cExp = @"(( |\t)*(?<!<!)(\[endif\]|\[else\])(( |\t)*)\r\n)|(?<!<!)\[endif\](( |\t)*)|(?<!<!)\[else\](( |\t)*)";
     readonly Regex regexRemoveFinal = new Regex(cExp,RegexOptions.Multiline);
     const char cAlifIdSeparator = '.';
     private string doReplaceMacro(Match aMacro) {
-      if (captureIndentation) {  
-        indetations.Push(currentIndentation);
-        getCurrentIndentation(aMacro.Index);
-      }
-      
       string aux = aMacro.Value.Replace("[",string.Empty).Replace("%",string.Empty).Replace("]",string.Empty);
       string auxL = aux.ToLower();
       string[] parts; 
@@ -247,6 +245,10 @@ namespace Brivivio.foundation {
         if ((parts[i].StartsWith("\"")) && (i>0)) 
           return partsOri[i].Replace("\"",string.Empty);
         
+        if (captureIndentation) {  
+          indetations.Push(currentIndentation);
+          getCurrentIndentation(aMacro.Index);
+        }
         string ss = lookForMacroValue(parts[i],partsOri[i]);
         if (ss != null) return ss;
       }
