@@ -146,7 +146,7 @@ namespace Brivivio.foundation
 									string aStrDefault)
 		{
 			//El acceso más rápido posible!
-			return strManager.doFindStr(aIdCat, aIdString, aIdOpW, aIdClassOwner, string.Empty, -1, aStrDefault);
+			return strManager.doFindStr(aIdCat, aIdString, aIdOpW, aIdRole, aIdClassOwner, aCtxLevel, aStrDefault);
 		}
 
 		public string getString(string aIdCat, string aIdString, string aStrDefa)
