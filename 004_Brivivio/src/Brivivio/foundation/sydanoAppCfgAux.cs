@@ -47,8 +47,9 @@ namespace Brivivio.foundation {
 			aPage.Response.ContentType = aMimeType;
 			aPage.Response.AddHeader("content-disposition", "attachment;filename=" + aClientSideFileName);
 			aPage.Response.WriteFile(aFileName);
-			aPage.Response.End();
+			aPage.Response.Flush();
 			if (aDeleteFile) File.Delete(aFileName);
+			aPage.Response.End();
 		}
 	}
 
