@@ -58,7 +58,7 @@ namespace Brivivio.foundation {
 						if (s.IndexOf('\r') > -1) s = s.Replace("\r", "");
 						if (s.IndexOf('\n') > -1) s = s.Replace("\n", "");
 						if (s.IndexOf('=') != -1) {
-							string[] aKeyV = s.Split('=');
+							string[] aKeyV = s.Split(new char[] { '=' }, 2);
 							if (aKeysToLowerCase) aKeyV[0] = aKeyV[0].ToLower();
 							aDictAssignment(aKeyV);
 						}
