@@ -1,6 +1,7 @@
 namespace Brivivio.foundation {
 	using System;
 	using System.IO;
+	using System.Linq;
 	using System.Security.Cryptography;
 	using System.Text;
 
@@ -251,7 +252,7 @@ namespace Brivivio.foundation {
 		private static void doDecipherFile(string aFileNameIn, string aFileNameOut) {
 			string s = doReadStringFromFile(aFileNameIn);
 			s = sydanoCipher.decipherStr(s); 
-			sydanoCipher.saveToFileANSI(aFileNameOut, s); 
+			sydanoCipher.doSaveToFileEncoding(aFileNameOut, s, s.Any(c => c > '\u00FF') ? Encoding.UTF8 : Encoding.GetEncoding(28591)); 
 		}
 		public static string decipherFile(string aFileNameIn) {
 			return doDecipherFile(aFileNameIn);
