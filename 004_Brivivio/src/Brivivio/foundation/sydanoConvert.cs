@@ -8,14 +8,16 @@ namespace Brivivio.foundation {
 		public static int toInt32(object aVal, int aDefault) {
 			if (aVal == null) return aDefault;
 			if (aVal == DBNull.Value) return aDefault;
-			return toInt32(aVal.ToString());
+			return toInt32(aVal.ToString(), aDefault);
 		}
 		public static int toInt32(string aVal) {
 			return Convert.ToInt32(aVal);
 		}
 		public static int toInt32(string aVal, int aDefault) {
 			if (!isNumber(aVal)) return aDefault;
-			return Convert.ToInt32(aVal);
+			int aResult;
+			if (!int.TryParse(aVal, out aResult)) return aDefault;
+			return aResult;
 		}
 
 		public static double toDouble(string aVal) {
@@ -23,7 +25,9 @@ namespace Brivivio.foundation {
 		}
 		public static double toDouble(string aVal, double aDefault) {
 			if (!isNumber(aVal)) return aDefault;
-			return Convert.ToDouble(aVal);
+			double aResult;
+			if (!double.TryParse(aVal, out aResult)) return aDefault;
+			return aResult;
 		}
 
 		public static bool isNumber(object aObject) {
