@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 
 namespace Brivivio.foundation
 {
@@ -19,6 +20,8 @@ namespace Brivivio.foundation
 			// redirection set there to work.
 			aProcess.StartInfo.UseShellExecute = false;
 			aProcess.Start();
+			aProcess.BeginOutputReadLine();
+			aProcess.BeginErrorReadLine();
 			aProcess.WaitForExit();
 			aProcess.Close();
 
@@ -29,6 +32,8 @@ namespace Brivivio.foundation
 			// Starts without waiting; the Process object is not closed here and stays open until
 			// collected.
 			aProcess.Start();
+			aProcess.BeginOutputReadLine();
+			aProcess.BeginErrorReadLine();
 		}
 
 		public static void execAndShow(string aFileName, string aArguments = null, string aWorkingDir = null)
@@ -36,6 +41,8 @@ namespace Brivivio.foundation
 			// Same as exec but with a normal visible window instead of a hidden one.
 			Process aProcess = getProcess(aFileName, aArguments, aWorkingDir, true);
 			aProcess.Start();
+			aProcess.BeginOutputReadLine();
+			aProcess.BeginErrorReadLine();
 		}
 
 		public static string execAndWaitAndCaptureOutput(string aFileName, string aArguments = null, string aWorkingDir = null)
@@ -43,8 +50,9 @@ namespace Brivivio.foundation
 
 			Process aProcess = getProcess(aFileName, aArguments, aWorkingDir);
 			aProcess.Start();
-			// Stdout is drained to the end before stderr is read, so a child that fills the stderr
-			// pipe first can stall both sides.
+			// Stderr is read in the background while stdout is drained, so neither pipe can fill
+			// and stall the child.
+			Task<string> errTask = aProcess.StandardError.ReadToEndAsync();
 			StreamReader sr = aProcess.StandardOutput;
 			StringBuilder sb = new StringBuilder();
 			string strInfo = null;
@@ -52,8 +60,8 @@ namespace Brivivio.foundation
 			{
 				sb.AppendLine(strInfo);
 			}
-			sr = aProcess.StandardError;
-			while ((strInfo = sr.ReadLine()) != null)
+			StringReader errReader = new StringReader(errTask.Result);
+			while ((strInfo = errReader.ReadLine()) != null)
 			{
 				sb.AppendLine(strInfo);
 			}
