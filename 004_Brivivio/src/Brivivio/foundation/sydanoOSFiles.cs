@@ -407,9 +407,11 @@ namespace Brivivio.foundation
 					// The destination for each subfolder ends in a backslash, matching the plain
 					// concatenation used by moveFiles.
 					moveAllFilesInDir(aSubDirs[i], aMask, aDest + aDirName + @"\");
-					// Non-recursive Directory.Delete fails if files not matching aMask are still
-					// there.
-					Directory.Delete(aSubDirs[i]);
+					// Subfolders still holding files not matching aMask are kept.
+					if (!Directory.EnumerateFileSystemEntries(aSubDirs[i]).Any())
+					{
+						Directory.Delete(aSubDirs[i]);
+					}
 				}
 			}
 		}
@@ -551,17 +553,17 @@ namespace Brivivio.foundation
 		public static bool filesContentAreEqualToString(string aFileName, string aString)
 		{
 			FileInfo aFile1 = new FileInfo(aFileName);
-			// The buffer size is set to the file length; Convert.ToInt32 throws for files over 2
-			// GB, and a 0-byte file throws in the FileStream constructor.
+			// The buffer size is set to the file length (at least 1); Convert.ToInt32 throws for
+			// files over 2 GB.
 			FileStream aFS = new FileStream(aFileName, FileMode.Open,
 											FileAccess.Read, FileShare.ReadWrite,
-											Convert.ToInt32(aFile1.Length), FileOptions.SequentialScan);
+											Math.Max(1, Convert.ToInt32(aFile1.Length)), FileOptions.SequentialScan);
 			try
 			{
 				Encoding aFileEncoding = sydanoIO.getEncoding(aFileName);
 				MemoryStream aMS = new MemoryStream(aFileEncoding.GetBytes(aString));
 				int aBytesToSkip;
-				// Preamble sizes are assumed: 0 for ASCII, 3 for UTF-8, 4 for any other encoding;
+				// Preamble sizes: 0 for ASCII, 3 for UTF-8, the encoding's own preamble length otherwise;
 				// a UTF-8 file without a BOM gives a length mismatch and returns false.
 				if (aFileEncoding == Encoding.ASCII)
 				{
@@ -573,7 +575,7 @@ namespace Brivivio.foundation
 				}
 				else
 				{
-					aBytesToSkip = 4;
+					aBytesToSkip = aFileEncoding.GetPreamble().Length;
 				}
 
 				// Example: a 10-byte string in a UTF-8 file with a BOM must give a 13-byte file.
@@ -681,23 +683,30 @@ namespace Brivivio.foundation
 			return aTempFileName;
 		}
 
+		private static string getTempBaseName()
+		{
+			string aSysTempFile = System.IO.Path.GetTempFileName();
+			System.IO.File.Delete(aSysTempFile);
+			return System.IO.Path.GetFileNameWithoutExtension(aSysTempFile);
+		}
+
 		public static string getTempFileName(string aExt)
 		{
-			// GetTempFileName creates a zero-byte file in the system temp folder, which is left
-			// there; only its base name is returned.
-			return System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetTempFileName()) + aExt;
+			// The zero-byte file that GetTempFileName creates in the system temp folder is
+			// removed; only its base name is returned.
+			return getTempBaseName() + aExt;
 		}
 
 		public static string getFullTempFileName(string aExt)
 		{
-			return sydanoAppCfg.pathTemp + System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetTempFileName()) + aExt;
+			return sydanoAppCfg.pathTemp + getTempBaseName() + aExt;
 		}
 
 		public static string getFileInBase64(string aFileName)
 		{
 			string aBase64Str;
-			// Opened for ReadWrite, so read-only or locked files throw.
-			using (BinaryReader br = new BinaryReader(File.Open(aFileName, FileMode.Open, FileAccess.ReadWrite)))
+			// Opened for reading only, sharing reads and writes with other handles.
+			using (BinaryReader br = new BinaryReader(File.Open(aFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
 			{
 				byte[] mbytes = br.ReadBytes(Convert.ToInt32(br.BaseStream.Length));
 				aBase64Str = Convert.ToBase64String(mbytes);
@@ -745,7 +754,7 @@ namespace Brivivio.foundation
 			string[] aDirs = Directory.GetDirectories(aDir);
 			foreach (string theSubDir in aDirs)
 			{
-				deleteSubversionDirectories(theSubDir);
+				deleteSubversionDirectories(theSubDir + "\\");
 			}
 		}
 
