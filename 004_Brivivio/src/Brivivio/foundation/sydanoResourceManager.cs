@@ -54,15 +54,16 @@ namespace Brivivio.foundation
 
 			string aCultureName;
 			aCultureName = aCulture.Name;
-			// Assumes a culture name of at least two letters; the invariant culture has an empty
-			// name and would throw here.
-			string aTwoLetterLanguage = aCultureName.Substring(0, 2);		// es-MX > es
+			// The language is the part before any hyphen; the invariant culture has an empty
+			// name and gives an empty language here.
+			int aHyphen = aCultureName.IndexOf('-');
+			string aTwoLetterLanguage = (aHyphen < 0) ? aCultureName : aCultureName.Substring(0, aHyphen);		// es-MX > es
 			string aTwoLetterCountry;
-			if (aCultureName.Length > 2)
+			if ((aHyphen >= 0) && (aCultureName.Length >= aHyphen + 3))
 			{
 				// Assumes a two-letter region right after the hyphen; names like "zh-Hans" give
 				// "Ha".
-				aTwoLetterCountry = aCultureName.Substring(3, 2);	  // es-MX > MX
+				aTwoLetterCountry = aCultureName.Substring(aHyphen + 1, 2);	  // es-MX > MX
 			}
 			else
 			{
