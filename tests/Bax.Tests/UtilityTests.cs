@@ -16,6 +16,7 @@ namespace Bax.Tests
             Assert.Equal("b", sydanoString.getToken(ref s, "<", ">"));
             Assert.Equal("ac<d>e", s);
             Assert.Equal(new[] { "x", "yy", "z" }, sydanoString.split("x::yy::z", "::"));
+            Assert.Equal(new[] { "", "a", "b" }, sydanoString.split(",a,b", ","));
             Assert.Equal("O''Brien", sydanoString.getStringSafeForSQL(" O'Brien "));
             Assert.Equal("Nino_del_ano_2", sydanoString.getStrAsValidVarName("Niño del año.2"));
             Assert.Equal("FacturaDeCompra", sydanoString.getStrAsValidVarNamePascalCase("factura de compra"));

@@ -28,6 +28,7 @@ namespace Brivivio.foundation
 		{
 			if (aStr.Length == 0) { return string.Empty; }
 			int i = aStr.IndexOf(aStrToFind);
+			if (i == -1) { return aStr; }
 			int offSet = 0;
 			if (aRemoveStrToFindAlso) { offSet = aStrToFind.Length; }
 
@@ -38,6 +39,7 @@ namespace Brivivio.foundation
 		{
 			if (aStr.Length == 0) { return string.Empty; }
 			int i = aStr.LastIndexOf(aStrToFind, StringComparison.Ordinal);
+			if (i == -1) { return aStr; }
 			return aStr.Substring(0, i);
 		}
 
@@ -74,7 +76,7 @@ namespace Brivivio.foundation
 			int i = aStr.IndexOf(aStrToFind);
 			if (i == -1) { return aStr; }
 
-			return aStr.Substring(i + 1, aStr.Length - (i + 1));
+			return aStr.Substring(i + aStrToFind.Length, aStr.Length - (i + aStrToFind.Length));
 		}
 
 		public static string getStrBetween(string aStr, string aIniStr, string aEndStr)
@@ -175,12 +177,14 @@ namespace Brivivio.foundation
 			var list = new ArrayList();
 			string s = "";
 			foreach (string str in aString.Split(" ".ToCharArray())) {
+				if (s.Length > 0) { s += " "; }
 				s += str;
 				if (s.Length >= aMaxCharBeforeBR) {
 					list.Add(s);
 					s = "";
 				}
 			}
+			if (s.Length > 0) { list.Add(s); }
 			return list;
 		}
 
@@ -193,28 +197,28 @@ namespace Brivivio.foundation
 		{
 			if (aStr.IndexOf(aSep) == -1) { return new[] { aStr }; }//ojo, if is not in the string ignore.
 
-			int i = 0;
+			int i = -aSep.Length;
 			int numberOfPartsInString = 0;
 			var longAux = aSep.Length;
 			do {
 				i = aStr.IndexOf(aSep, i + longAux, StringComparison.Ordinal);
-				numberOfPartsInString++;
+				if (i > -1) { numberOfPartsInString++; }
 			} while (i > -1);
-			if (aStr.Substring(i + longAux) != "") { numberOfPartsInString++; }
+			numberOfPartsInString++;
 
 			int partIndex = 0;
 			int n = 0;
 			var result = new string[numberOfPartsInString];
 			do {
 				i = aStr.IndexOf(aSep, n, StringComparison.Ordinal);
-				if (i > 0) {
+				if (i > -1) {
 					result[partIndex] = aStr.Substring(n, i - n);
 				} else {
 					result[partIndex] = aStr.Substring(n);
 				}
 				n = i + longAux;
 				partIndex++;
-			} while (i > 0);
+			} while (i > -1);
 
 			return result;
 		}
@@ -578,7 +582,11 @@ namespace Brivivio.foundation
 
 				memoryStream.Position = 0;
 				using (var tinyUnZipStream = new System.IO.Compression.GZipStream(memoryStream, System.IO.Compression.CompressionMode.Decompress)) {
-					tinyUnZipStream.Read(buffer, 0, buffer.Length);
+					int totalRead = 0;
+					int bytesRead;
+					while (totalRead < buffer.Length && (bytesRead = tinyUnZipStream.Read(buffer, totalRead, buffer.Length - totalRead)) > 0) {
+						totalRead += bytesRead;
+					}
 				}
 				string str = Encoding.UTF8.GetString(buffer);
 				return str;
