@@ -86,6 +86,8 @@ namespace Brivivio.internet
 					}
 				} catch (Exception e) {
 					sydanoAppCfg.logError(e, "Err FTP Put File. " + e.Message);
+					if (exists && aOverwriteIfFileExists)
+						throw;
 				}
 
 				try {
