@@ -38,11 +38,15 @@ namespace Brivivio.internet
                 return;
             }
 
-            httpRequest.ContentType = aHeaders["ContentType"].ToString();
+            aHeaders = new Hashtable(aHeaders);
+            if (aHeaders["ContentType"] != null)
+                httpRequest.ContentType = aHeaders["ContentType"].ToString();
             aHeaders.Remove("ContentType");
-            httpRequest.UserAgent = aHeaders["UserAgent"].ToString();
+            if (aHeaders["UserAgent"] != null)
+                httpRequest.UserAgent = aHeaders["UserAgent"].ToString();
             aHeaders.Remove("UserAgent");
-            httpRequest.Accept = aHeaders["Accept"].ToString();
+            if (aHeaders["Accept"] != null)
+                httpRequest.Accept = aHeaders["Accept"].ToString();
             aHeaders.Remove("Accept");
             IDictionaryEnumerator e = aHeaders.GetEnumerator();
             while (e.MoveNext()) {
@@ -104,10 +108,10 @@ namespace Brivivio.internet
                 files[indice++] = new UploadFile(fname);
 
             var ps = new NameValueCollection();
-            var asunto = aDataToSend.Split('&');
+            var asunto = aDataToSend.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var nomval in asunto) {
                 var parm = nomval.Split('=');
-                ps.Add(parm[0], parm[1]);
+                ps.Add(parm[0], parm.Length > 1 ? parm[1] : string.Empty);
             }
 
             setURL(aURL);
