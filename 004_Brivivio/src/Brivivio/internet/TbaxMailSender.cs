@@ -56,6 +56,7 @@ namespace Brivivio.internet {
 
     private void doSendMail(string aFileName, TbaxSettings datos) {
       MailMessage mail = new MailMessage();
+      bool handedOff = false;
       try {
 
         to = string.Empty;
@@ -144,6 +145,7 @@ namespace Brivivio.internet {
         }
         else {
           this.doSendMailUsingExplicitSSL(mail);
+          handedOff = this.sendAsync;
         }
       }
       catch (Exception e) {
@@ -153,7 +155,9 @@ namespace Brivivio.internet {
         throw;
       }
       finally {         
-          mail.Dispose();
+          if (!handedOff) {
+            mail.Dispose();
+          }
       }
     }
 
@@ -179,6 +183,7 @@ namespace Brivivio.internet {
         throw new Exception("El host es inalcanzable (" + this.smtpFromText + ":" + this.portFromText + ")");
       }
 
+      bool started = false;
       try {
         if (!this.sendAsync) {
           client.Send(mail);              
@@ -189,11 +194,15 @@ namespace Brivivio.internet {
           Guid g = Guid.NewGuid();
           string s = g.ToString();
           this.tokenListForAsynMails.Add(s);                        
+          client.SendCompleted += delegate { mail.Dispose(); client.Dispose(); };
           client.SendAsync(mail, s);
+          started = true;
         }
       }
       finally {
-        client.Dispose();
+        if (!started) {
+          client.Dispose();
+        }
       }
     }
 
