@@ -69,8 +69,9 @@ namespace Brivivio.internet {
     /// Defines SMTP server options:
     /// </summary>
     public void setServerSettings(string aServer, int aPort, string aFrom, bool aUseAuthentication = false, string aUID = null, string aPWD = null, bool aUseService = true, string aServiceQueuePath = null, bool aUseSSL = false) {
-      // Every field is overwritten by the arguments, so omitted optional ones become null rather
-      // than keeping the configured values. developEMailTo is left as configured.
+      // Every field except the queue path is overwritten by the arguments, so omitted optional ones
+      // become null rather than keeping the configured values. An omitted queue path and
+      // developEMailTo are left as configured.
       this.smtpServer = aServer;
       this.port = aPort;
       this.from = aFrom;
@@ -79,7 +80,7 @@ namespace Brivivio.internet {
       this.useSSL = aUseSSL;
       this.useAuthentication = aUseAuthentication;
       this.useService = aUseService;
-      this.serviceQueuePath = aServiceQueuePath;
+      this.serviceQueuePath = aServiceQueuePath ?? this.serviceQueuePath;
     }
 
     private bool checkServerIdentity = false;
@@ -361,7 +362,12 @@ namespace Brivivio.internet {
       string fileName = sydanoOSFiles.getTempFileNameInPath(sydanoAppCfg.pathTemp, ".emailspc");
       sydanoString.writeStringToFile(msg, fileName);
       
-      sydanoThreads.runAsync(doSendMailInternal, new string[]{id, fileName }, "Sending Mail Async Id: " + id);
+      List<string> data = new List<string> { id, fileName };
+      data.AddRange(lstAttach);
+      data.AddRange(lstAttachTemp);
+      lstAttach.Clear();
+      lstAttachTemp.Clear();
+      sydanoThreads.runAsync(doSendMailInternal, data.ToArray(), "Sending Mail Async Id: " + id);
 
       return true;
     }
@@ -386,7 +392,7 @@ namespace Brivivio.internet {
         // Temp copies are removed only after the background send, because the sender reads them
         // from pathTemp. For queued mail the copies stay for the service and are deleted on the
         // next doSendMailWithParams call.
-        clearAllAttachs();
+        for (int i = 2; i < mailData.Length; i++) { sydanoOSFiles.deleteFile(mailData[i]); }
       }
     }    
     private void clearAllAttachs() {
