@@ -249,12 +249,12 @@ class ProcDeCodigo
             m = reAsAsAssign.Match(aLine);
             if(!m.Success)
                 break;
-            if(m.Value.EndsWith("=") && !m.Value.EndsWith("==") && !m.Value.EndsWith("!="))
+            if(m.Value.EndsWith("=") && !m.Value.EndsWith("==") && !m.Value.EndsWith("!=") && !m.Value.EndsWith(">=") && !m.Value.EndsWith("<="))
                 aLine = plReplaceAsAsAssign(aLine, m, "As");
 
             // A comparison is left alone and stops the loop, so any later assignment on the same
             // line stays unconverted.
-            if(m.Value.EndsWith("==") || m.Value.EndsWith("!="))
+            if(m.Value.EndsWith("==") || m.Value.EndsWith("!=") || m.Value.EndsWith(">=") || m.Value.EndsWith("<="))
                 break;
             safetyLock++;
         } while (safetyLock != 500);
@@ -265,10 +265,10 @@ class ProcDeCodigo
             m = reOldAsAsAssign.Match(aLine);
             if(!m.Success)
                 break;
-            if(m.Value.EndsWith("=") && !m.Value.EndsWith("==") && !m.Value.EndsWith("!="))
+            if(m.Value.EndsWith("=") && !m.Value.EndsWith("==") && !m.Value.EndsWith("!=") && !m.Value.EndsWith(">=") && !m.Value.EndsWith("<="))
                 aLine = plReplaceAsAsAssign(aLine, m, "OldAs");
 
-            if(m.Value.EndsWith("==") || m.Value.EndsWith("!="))
+            if(m.Value.EndsWith("==") || m.Value.EndsWith("!=") || m.Value.EndsWith(">=") || m.Value.EndsWith("<="))
                 break;
             safetyLock++;
         } while (safetyLock != 500);
@@ -288,9 +288,9 @@ class ProcDeCodigo
     private static string plReplaceReadOnlyAssign(string aLine, string aProp, string aReplacement)
     {
         // The leading backslash escapes the '.' at the start of aProp so it matches a literal dot.
-        Regex reReadOnlyAssign = new Regex(@"\"+aProp+"(.*?)=", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        Regex reReadOnlyAssign = new Regex(@"\"+aProp+"(.*?)(==|!=|=)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         Match m = reReadOnlyAssign.Match(aLine);
-        if(!m.Success)
+        if(!m.Success || m.Groups[2].Value != "=")
             return aLine;
 
         string parsedLine = sydanoString.getToken(ref aLine, string.Empty, aProp, true, true);
