@@ -1346,7 +1346,7 @@ sealed class TTemplateProcessor : IClassThatCanReplaceMacros
 						// The first five characters are dropped, which matches the "///\t" prefix
 						// plus indentation that getValAsDescription adds, when the indentation is
 						// a single character.
-						if (ret.Length > 5) ret = ret.Substring(5);
+						if (ret.Length > 5 && aMacroData[1] == "description") ret = ret.Substring(5);
 					}
 				}
 			}
@@ -1482,7 +1482,7 @@ sealed class TTemplateProcessor : IClassThatCanReplaceMacros
 
 		// The current node is saved and restored around a nested processfile, so the outer foreach
 		// keeps its own node.
-		XmlNode actual = null;
+		XmlNode actual = actualXMLNodeToGetData;
 		if (aNodeToGetData != null)
         {
 			actual = actualXMLNodeToGetData;
@@ -1502,10 +1502,7 @@ sealed class TTemplateProcessor : IClassThatCanReplaceMacros
 			ret.contentStr += line + "\r\n";
 		}
 
-		if (aNodeToGetData != null)
-		{
-			actualXMLNodeToGetData = actual;
-		}
+		actualXMLNodeToGetData = actual;
 
 		this.actualSang = actualSang;
 
