@@ -32,21 +32,21 @@ public class IISManager
 
     public string ReadRegKey(string aPath, string aKey)
         {
-            // CreateSubKey opens the key for writing and creates it when absent, so it needs write
-            // access to HKLM and may leave an empty key behind.
-            RegistryKey rKey = Registry.LocalMachine.CreateSubKey(aPath);
+            // OpenSubKey opens the key read-only and returns null when it is absent.
+            RegistryKey rKey = Registry.LocalMachine.OpenSubKey(aPath);
             try
             {
                 if (rKey == null)
                     return string.Empty;
 
-                // GetValue returns null when the value is missing, so ToString throws a
-                // NullReferenceException here instead of returning empty.
-                return rKey.GetValue(aKey).ToString();
+                // GetValue returns null when the value is missing, which is read as empty.
+                object rValue = rKey.GetValue(aKey);
+                return rValue == null ? string.Empty : rValue.ToString();
             }
             finally
             {
-                rKey.Close();
+                if (rKey != null)
+                    rKey.Close();
             }
         }
 
@@ -125,15 +125,15 @@ public class IISManager
                     DirectoryEntry newpool = new DirectoryEntry(@"IIS://" + _ServerName + "/W3SVC/AppPools/" + aAppPoolName);
                     if (newpool != null)
                     {
-                        // Any failure here is swallowed by the inner catch and the method still
-                        // returns empty, so the caller cannot tell a stop from a failed stop.
+                        // A failure here comes back as the returned text, so the caller can tell
+                        // a stop from a failed stop.
                         newpool.Invoke("Stop");
                         return string.Empty;
                     }
                 }
-                catch (Exception  )
+                catch (Exception e)
                 {
-                    
+                    return e.Message;
                 }
             }
             else StopIIS();
@@ -161,7 +161,7 @@ public class IISManager
             {
                 try
                 {
-                    // Failures here are swallowed the same way as in StopAppPool.
+                    // Failures here come back the same way as in StopAppPool.
                     DirectoryEntry newpool = new DirectoryEntry(@"IIS://" + _ServerName + "/W3SVC/AppPools/" + aAppPoolName);
                     if (newpool != null)
                     {
@@ -169,9 +169,9 @@ public class IISManager
                         return string.Empty;
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-
+                    return e.Message;
                 }
             }
             else StartIIS();
@@ -289,7 +289,7 @@ public class IISManager
 	        // Any existing directory of the same name is removed first so Children.Add does not
 	        // fail on a duplicate. Errors from that delete come back as a returned string and are
 	        // ignored.
-	        DeleteVDir(PathWhereToCreate + "/" + _VirtualDirName);
+	        DeleteVDir((PathWhereToCreate != "" ? PathWhereToCreate : IISAdmin.Path) + "/" + _VirtualDirName);
      
 			DirectoryEntry newVDirParent;
 		    // Critical! Virtual path of the Virtual Directory must already be created as Virtual Directory,
@@ -374,6 +374,8 @@ public class IISManager
 	    ArrayList siteEntries = new ArrayList(20);
         foreach (DirectoryEntry childDirectory in iis6.Children) 
         {
+            if (childDirectory.SchemaClassName != "IIsWebServer")
+                continue;
             PropertyCollection prop = childDirectory.Properties;
             WebSiteEntry siteEntry = new WebSiteEntry();
 	        try

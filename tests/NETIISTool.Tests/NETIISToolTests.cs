@@ -125,6 +125,8 @@ namespace NETIISTool.Tests
         [Fact]
         public void I4_Create_AddsTheVirtualDirectoryAsApplicationInThePool()
         {
+            // A nested directory of the same name is not the one the create replaces.
+            AddKey(VDir("blog", VDir("shop")), "1", "Root");
             Assert.Equal("", Run("create", "localhost", "Default Web Site", "shop", @"c:\\sites\\shop", "", "ShopPool"));
 
             XElement lShop = Key("1", "Root", "shop");
@@ -135,6 +137,7 @@ namespace NETIISTool.Tests
             Assert.Equal("/LM/W3SVC/1/Root/shop", (string)lShop.Attribute("AppRoot"));
             Assert.Equal("ShopPool", (string)lShop.Attribute("AppPoolId"));
             Assert.Equal("2", (string)Key("AppPools", "ShopPool").Attribute("AppPoolState"));
+            Assert.NotNull(Key("1", "Root", "blog", "shop"));
         }
 
         [Fact]
