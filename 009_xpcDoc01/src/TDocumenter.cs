@@ -83,8 +83,8 @@ namespace xpcDoc01
 				//------- classes -------
 				Classes = new Hashtable();
 				LoadClasses();
-				// In parallel mode the theme copy and class pages run on background threads while
-				// GenIndice runs on this one. Class pages and the index then share EntActual,
+				// In parallel mode the theme copy runs on a background thread while the pages are
+				// written. Class pages finish before GenIndice starts, because both use EntActual,
 				// MenuActual and the other *Actual fields.
 				if (aInParallel)
 				{
@@ -100,6 +100,7 @@ namespace xpcDoc01
 				{
 					System.Threading.Thread th = new System.Threading.Thread(new System.Threading.ThreadStart(GenPaginasDeClases));
 					th.Start();
+					th.Join();
 				}
 				else
 				{
