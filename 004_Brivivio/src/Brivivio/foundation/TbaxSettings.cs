@@ -215,7 +215,7 @@ namespace Brivivio.foundation
 				string renglon = data[i];
 				if (renglon.Length > 0 && !renglon.StartsWith(";") && renglon.IndexOf('[') == -1)
 				{
-					string[] vals = renglon.Split('=');
+					string[] vals = renglon.Split(new[] { '=' }, 2);
 					aHTable[vals[0]] = parseValue(vals[1]);
 				}
 
