@@ -89,12 +89,13 @@ namespace Brivivio.Foundation
 					_TheCultureInfo = new CultureInfo("en-US");
 				}
 				CultureName = _TheCultureInfo.Name;
-				// Lang is the first two letters of the culture name, e.g. "es-MX" gives "es".
-				Lang = CultureName.Substring(0,2);
+				// Lang is the part of the culture name before the hyphen, e.g. "es-MX" gives "es".
+				int aHyphen = CultureName.IndexOf('-');
+				Lang = (aHyphen < 0) ? CultureName : CultureName.Substring(0,aHyphen);
 
 				// For "es-MX" SubCult becomes "MX", the two characters after the hyphen.
-				if( CultureName.Length > 2 )
-					SubCult = CultureName.Substring(3,2);
+				if( aHyphen >= 0 && CultureName.Length >= aHyphen + 3 )
+					SubCult = CultureName.Substring(aHyphen + 1,2);
 				else
 				  SubCult = "";
 
