@@ -289,6 +289,7 @@ namespace Brivivio.Foundation
 			string[] aStrLines = aString.Split(" ".ToCharArray());
 			for(int i=0;i<aStrLines.Length;i++)
 			{
+				if( aLine.Length > 0 ) aLine += " ";
 				aLine += aStrLines[i];
 				if( aLine.Length >= aMaxCharBeforeBR )
 				{
@@ -296,6 +297,7 @@ namespace Brivivio.Foundation
 					aLine = "";
 				}
 			}
+			if( aLine.Length > 0 ) aRes.Add(aLine);
 			return aRes;
 		}//BreakInLines
 
