@@ -170,6 +170,7 @@ namespace Brivivio.DAL
 				Cmd.Connection = DBConn;
 				Cmd.CommandType = CommandType.Text;
 				Cmd.CommandText = aSQL;
+				Cmd.CommandTimeout = aTimeoutInSeconds;
 				
 				Open();
 				try
@@ -447,7 +448,7 @@ namespace Brivivio.DAL
 		
 		/// <summary>
 		/// With one column, it returns the first cell, or "" when there are no rows. With several
-		/// columns, it returns the first row as an array, and this throws when there are no rows.
+		/// columns, it returns the first row as an array, or null when there are no rows.
 		/// </summary>
 		public override object GetSingleSELECTResult(string aSQL)
 		{
@@ -464,6 +465,8 @@ namespace Brivivio.DAL
 				}
 				else 
 				{
+					if (DS.Tables[0].Rows.Count == 0)
+						return null;
 					object [] Result = new object[DS.Tables[0].Columns.Count];
 					for (int I = 0; I < DS.Tables[0].Columns.Count; I++) 
 						Result[I] = DS.Tables[0].Rows[0][I];
