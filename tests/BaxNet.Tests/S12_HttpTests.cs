@@ -10,7 +10,7 @@ using Xunit;
 
 namespace BaxNet.Tests
 {
-    /// <summary>S12: TbaxHTTP and Calsabex.UploadHelper against an HttpListener on 127.0.0.1 that keeps what it received.</summary>
+    /// <summary>S12: TbaxHTTP and Krystalware.UploadHelper against an HttpListener on 127.0.0.1 that keeps what it received.</summary>
     public class S12_HttpTests : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();

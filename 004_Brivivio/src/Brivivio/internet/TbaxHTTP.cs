@@ -6,7 +6,7 @@ using System.Net;
 using System.Text;
 using System.IO;
 using System.ComponentModel;
-using Calsabex.UploadHelper;
+using Krystalware.UploadHelper;
 
 
 namespace Brivivio.internet

@@ -5,7 +5,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 
-namespace Calsabex.UploadHelper
+namespace Krystalware.UploadHelper
 {
     /// <summary>
     /// Posts multipart/form-data with form fields first, then files. Each part starts with its
