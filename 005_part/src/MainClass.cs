@@ -36,14 +36,14 @@ class MainClass
             return;
         } 
 
-        string pathToModel = args[(int)cIdxPathToModel];
-        string pathToTemplates = args[(int)cIdxPathToTemplates];
-        string pathToGenApp = args[(int)cIdxPathToGenApp];
-        string pathToOutLog = args[(int)cIdxPathToOutLog];
+        string pathToModel = args[cIdxPathToModel];
+        string pathToTemplates = args[cIdxPathToTemplates];
+        string pathToGenApp = args[cIdxPathToGenApp];
+        string pathToOutLog = args[cIdxPathToOutLog];
 
         // The fifth argument is optional and must equal cstrMultiAppMode exactly (case-sensitive),
         // so any other value leaves multi-app off.
-        multiApp = (args.Length > (int)cIdxMultiapp) && (args[(int)cIdxMultiapp]==theDefaults.cstrMultiAppMode);
+        multiApp = (args.Length > cIdxMultiapp) && (args[cIdxMultiapp]==theDefaults.cstrMultiAppMode);
 
         sydanoAppCfg.getLogger().setLogMethod(LogMethod.LogFile, false, pathToOutLog, null);
 
@@ -80,26 +80,26 @@ class MainClass
             return false;
         }
 
-        if(!File.Exists(aArgs[(int)cIdxPathToModel]))
+        if(!File.Exists(aArgs[cIdxPathToModel]))
         {
             string fmt = "Model file: {0} not found.";
-            string msg = string.Format(fmt, aArgs[(int)cIdxPathToModel]);
+            string msg = string.Format(fmt, aArgs[cIdxPathToModel]);
             Console.WriteLine(msg);
             showMsg(msg);
             return false;
         }
 
-        if(!Directory.Exists(aArgs[(int)cIdxPathToTemplates]))
+        if(!Directory.Exists(aArgs[cIdxPathToTemplates]))
         {
             string fmt = "Template path: {0} not found.";
-            string msg = string.Format(fmt, aArgs[(int)cIdxPathToTemplates]);
+            string msg = string.Format(fmt, aArgs[cIdxPathToTemplates]);
             Console.WriteLine(msg);
             showMsg(msg);
             return false;
         
         }
 
-        string path = aArgs[(int)cIdxPathToGenApp];
+        string path = aArgs[cIdxPathToGenApp];
         // Takes the text before the first ':' as the drive, so "D:\out" is checked as "D:\"; a
         // relative output path yields a bogus unit and fails the check.
         string unit = sydanoString.getToken(ref path, string.Empty, ":", false, false)+":\\";

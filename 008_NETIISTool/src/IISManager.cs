@@ -384,7 +384,7 @@ public class IISManager
                 // IIs 5.0 names = ServerComment, .... ?
 				// IIS 7.0 < ??? > , Name, ServerBindings, ServerComment
 			    siteEntry.SiteName =(string) prop["ServerComment"].Value;
-			    siteEntry.IISPath =(string) childDirectory.Path;
+			    siteEntry.IISPath = childDirectory.Path;
 			    siteEntries.Add(siteEntry);
 	        }
 	        catch 

@@ -2977,7 +2977,7 @@ public class TxpClass: IDisposable
         IDictionaryEnumerator enumerator = aData.GetEnumerator();
         while(enumerator.MoveNext())
         {
-            TxpAttribute attrX = (TxpAttribute)this[enumerator.Key.ToString()];
+            TxpAttribute attrX = this[enumerator.Key.ToString()];
             if (attrX != null) 
             {
                 val = xpString.ToString(enumerator.Value);
@@ -3342,7 +3342,7 @@ public class TxpClass: IDisposable
 		IDictionaryEnumerator enumerator = hs.GetEnumerator();
 		while(enumerator.MoveNext())
 		{
-			TxpAttribute attrX = (TxpAttribute)this[enumerator.Key.ToString()];
+			TxpAttribute attrX = this[enumerator.Key.ToString()];
 	        if (attrX != null) 
 	        {
 				attrX.VisibleInInitialFilterSettings = true;

@@ -1008,7 +1008,7 @@ namespace Brivivio.foundation {
         /// throws.
         /// </summary>
         public static void logEvent(int aIdEvent, params ILogContextProvider[] aCtxProvider) {
-            string evMsg = (string)sydanoDefaults.logEvents[aIdEvent];
+            string evMsg = sydanoDefaults.logEvents[aIdEvent];
             appLogger.logEvent(aIdEvent, evMsg, aCtxProvider);
         }
 

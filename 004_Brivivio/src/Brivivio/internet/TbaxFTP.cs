@@ -130,7 +130,7 @@ namespace Brivivio.internet
 					File.Create(fileFullPath, (int) stream.Length)) {
 					// Fill the bytes[] array with the stream data
 					byte[] bytesInStream = new byte[stream.Length];
-					stream.Read(bytesInStream, 0, (int) bytesInStream.Length);
+					stream.Read(bytesInStream, 0, bytesInStream.Length);
 
 					// Use FileStream object to write to the specified file
 					fileStream.Write(bytesInStream, 0, bytesInStream.Length);
