@@ -1082,7 +1082,7 @@ namespace Brivivio.BusinessMetaObjects
             else if (SmartType == TiSmartType.Tag)
             {
                 if (!Foundation.xpApp.IsTesting && TheClass.DraftMode && TheClass.CurrentOperation == TiOperation.Inserting)
-                    return -55000;
+                    return TxpClass.cTagToMarkDraftRecords;
 
                 if (aAsString == "")
                     Value = DBNull.Value;
@@ -1735,7 +1735,7 @@ namespace Brivivio.BusinessMetaObjects
         {
             get
             {
-                //#11 BLOBS cannot be sorted
+                //BLOBS cannot be sorted
                 return (SmartType != TiSmartType.PointedBLOB && SmartType != TiSmartType.Text &&
                     SmartType != TiSmartType.TextWithFormat);
             }
@@ -1746,7 +1746,7 @@ namespace Brivivio.BusinessMetaObjects
         {
             get
             {
-                //#11 BLOBS cannot be filtered
+                //BLOBS cannot be filtered
                 return (SmartType != TiSmartType.PointedBLOB && SmartType != TiSmartType.Text &&
                     SmartType != TiSmartType.TextWithFormat);
             }
@@ -1867,7 +1867,7 @@ namespace Brivivio.BusinessMetaObjects
             return aVal;
         }
         /// <summary>
-        /// Called by  DataABM.InitMapBinding (step 600)
+        /// Called by  DataABM.InitMapBinding
         /// </summary>
         /// <param name="aType">This is a type, usually checked as typeof(System.DateTime)</param>
         public void SetSmartTypeWith(Type aType)

@@ -1718,7 +1718,7 @@ public class TxpClass: IDisposable
                 
             if (xpApp.IsTesting)
             {
-                this["s_Tag"].AsInt = cIdUserToMarkTestRecords;
+                this["s_Tag"].AsInt = cTagToMarkTestRecords;
             }
             
             this.DBCx.PrepareSPToExecute(spPOSTName);
@@ -2870,7 +2870,7 @@ public class TxpClass: IDisposable
     
     public bool TestAux_InsertRecordForTest()
     {
-        this["s_Tag"].AsInt = cIdUserToMarkTestRecords;
+        this["s_Tag"].AsInt = cTagToMarkTestRecords;
         return this.InsertRecordNoEvents();
     }
     
