@@ -1960,12 +1960,12 @@ namespace Brivivio.BusinessMetaObjects
         /// <returns>Width and height separated by a comma, or an empty string</returns>
         public string GetBLOBDims(string aFileName)
         {
-            float aWitdh = 0;
+            float aWidth = 0;
             float aHeight = 0;
-            GetBLOBDims(GetBLOBPath() + aFileName, ref aWitdh, ref aHeight);
+            GetBLOBDims(GetBLOBPath() + aFileName, ref aWidth, ref aHeight);
 
-            if (aWitdh > 0)
-                return aWitdh.ToString() + "," + aHeight.ToString();
+            if (aWidth > 0)
+                return aWidth.ToString() + "," + aHeight.ToString();
             else
                 return "";
         }

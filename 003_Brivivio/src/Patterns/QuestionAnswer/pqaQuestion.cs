@@ -95,12 +95,12 @@ namespace Brivivio.Patterns.QuestionAnswer
 					UserOptionAnswerId = aAnswer;
 					// A reply may list several ids separated by "~". Ids that match no option are
 					// skipped.
-					string[] vAsnswerIds = aAnswer.Split('~');
+					string[] vAnswerIds = aAnswer.Split('~');
 					bool vAtLeastOneAnswerFound = false;
 					Correct = true;
-					for(int j = 0; j < vAsnswerIds.Length; j++)
+					for(int j = 0; j < vAnswerIds.Length; j++)
 					{
-						pqaAnswer vAnswer = AnswersById[vAsnswerIds[j]] as pqaAnswer;
+						pqaAnswer vAnswer = AnswersById[vAnswerIds[j]] as pqaAnswer;
 						if (vAnswer != null)
 						{
 							vAtLeastOneAnswerFound = true;

@@ -178,14 +178,14 @@ namespace Brivivio.foundation
         bool getSecDirectiveBool(string s);
         string getStringForBMOProperty(string category4Strings, string id, string aIdString, int aCtxLevelNumeric, string s, string id1, int aMaxLevel, string nameUIPlural);
         TbaxResourceSet getResSet();
-        void getSecDirectives(TiSecDirectivesKind @class, string id, Dictionary<string, string> secConfig);
+        void getSecDirectives(TiSecDirectivesKind aKind, string id, Dictionary<string, string> secConfig);
         void addTestInfo(string s, string s1);
-        string getStringConst(string recordoftablereferencesthisrecord, string noSePuedeBorrarUnRegistroDeLaTablaReferencíaAÉsteRegistro);
+        string getStringConst(string aIdString, string aStrDefault);
         string getResString(string aStr, string id);
         IClassThatCanReplaceMacros getEvents();
         string getUid();
         string getRole();
-        void saveServerSideString(string category4Strings, string aId, string s, string id1, string catAttrLabel, int aCtxLevel, string aNewLbl);
+        void saveServerSideString(string category4Strings, string aId, string aIdOpW, string aIdRole, string catAttrLabel, int aCtxLevel, string aNewLbl);
         string getResStringFast(string strCategoryOfConstantStrings, string idS, string empty, string aId, int ctxLevelChoose, string aStr);
         IbaxClass getTheUser();
         object getTheUserInstance();

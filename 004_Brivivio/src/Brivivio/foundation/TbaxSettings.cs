@@ -347,13 +347,13 @@ namespace Brivivio.foundation
 			// ATENTOS: Mientras no se aplique alguna lógica para reemplazar "=" el valor
 			//			no podrá incluir el carácter "=", y afuera de aquí habrá que bindarlo.
 
-			string decyphVarName = getKey(aSectionName, aVariableName);
+			string key = getKey(aSectionName, aVariableName);
 			// vars keeps the plain value while the line written to data is ciphered when the key
 			// holds "_CF".
-			vars[decyphVarName] = aValue;
+			vars[key] = aValue;
 			string varVal = string.Empty;
 
-			if (decyphVarName.IndexOf(cCipherPrefix, StringComparison.InvariantCultureIgnoreCase) > -1)
+			if (key.IndexOf(cCipherPrefix, StringComparison.InvariantCultureIgnoreCase) > -1)
 			{
 				try
 				{
@@ -471,9 +471,9 @@ namespace Brivivio.foundation
 				aDefault = string.Empty;
 
 			string v = string.Empty;
-			string csk = getKey(aSectionName, aVariableName);
-			if (vars.ContainsKey(csk))
-				v = sydanoConvert.toString(vars[csk]);
+			string key = getKey(aSectionName, aVariableName);
+			if (vars.ContainsKey(key))
+				v = sydanoConvert.toString(vars[key]);
 
 			// An empty stored value counts as missing: the default is written back into data (not
 			// saved to disk) and returned.
@@ -507,9 +507,9 @@ namespace Brivivio.foundation
 		public bool getBool(string aSectionName, string aVariableName, bool aDefault)
 		{
 			string v = string.Empty;
-			string csk = getKey(aSectionName, aVariableName);
-			if (vars.ContainsKey(csk))
-				v = sydanoConvert.toString(vars[csk]);
+			string key = getKey(aSectionName, aVariableName);
+			if (vars.ContainsKey(key))
+				v = sydanoConvert.toString(vars[key]);
 
 			v = v.Trim().ToLower();
 			if (v.Length == 0)
@@ -526,9 +526,9 @@ namespace Brivivio.foundation
 		public int getInt(string aSectionName, string aVariableName, int aDefault)
 		{
 			string v = string.Empty;
-			string csk = getKey(aSectionName, aVariableName);
-			if (vars.ContainsKey(csk))
-				v = sydanoConvert.toString(vars[csk]);
+			string key = getKey(aSectionName, aVariableName);
+			if (vars.ContainsKey(key))
+				v = sydanoConvert.toString(vars[key]);
 
 			return sydanoConvert.toInt32(v, aDefault);
 		}

@@ -108,8 +108,8 @@ namespace Brivivio.internet
                 files[indice++] = new UploadFile(fname);
 
             var ps = new NameValueCollection();
-            var asunto = aDataToSend.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (var nomval in asunto) {
+            var pares = aDataToSend.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
+            foreach (var nomval in pares) {
                 var parm = nomval.Split('=');
                 ps.Add(parm[0], parm.Length > 1 ? parm[1] : string.Empty);
             }
