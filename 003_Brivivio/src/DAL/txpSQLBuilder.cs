@@ -273,7 +273,7 @@ namespace Brivivio.DAL
 		}
 		private string GetSELECTFieldFromFieldDefinition( string aFieldDef, bool aJustFieldsNotAlias, bool aJustAlias)
 		{
-			string[] parts = aFieldDef.ToString().Split('#');
+			string[] parts = aFieldDef.Split('#');
 			if( parts[1].Length  != 0 )
 			{
 				if( parts[1].IndexOf(";") > -1 || parts[1].IndexOf("(c)") == 0 )

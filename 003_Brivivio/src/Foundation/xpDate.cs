@@ -81,8 +81,7 @@ namespace Brivivio.Foundation
                 theMonthToNumberMonths.Add("november", 	34);
             }
             aMonthName = aMonthName.ToLower();
-            object index = aMonthName;
-            index = theMonthToNumberMonths[index];
+            object index = theMonthToNumberMonths[aMonthName];
             if (index != null)
             {
                 // Each group of codes is one month; adding a name needs a new code here as well as

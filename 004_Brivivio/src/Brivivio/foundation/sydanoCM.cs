@@ -162,14 +162,14 @@ namespace Brivivio.foundation {
 				foreach (string strFilter in strSeparatedFilters) {
 					string[] separator = { "=" };
 					string[] strWithFilters = strFilter.Split(separator, StringSplitOptions.None);
-					string sKey = strWithFilters[0].ToString();
-					string sValue = strWithFilters[1].ToString();
+					string sKey = strWithFilters[0];
+					string sValue = strWithFilters[1];
 					string sNewValue = string.Empty;
 					if (dictFilter.TryGetValue(sKey, out sNewValue)) {
 						sNewValue = sNewValue + "," + sValue;
 						dictFilter[sKey] = sNewValue;
 					} else {
-						dictFilter.Add(strWithFilters[0].ToString(), strWithFilters[1].ToString());
+						dictFilter.Add(sKey, sValue);
 					}
 				}
 			}
