@@ -1001,7 +1001,7 @@ namespace Brivivio.BusinessMetaObjects
                 case TiSmartType.Float:
                 case TiSmartType.Currency:
                     if (!xpString.IsNumber(aValue))
-                        s = "'" + aValue.Replace("''", "'").Replace("'", "''") + "'";
+                        goto case TiSmartType.String;
                     break;
                 case TiSmartType.EMail:
                     s = "'" + aValue.Replace("'", "''") + "'";

@@ -414,11 +414,6 @@ namespace Brivivio.DTS
 		/// </summary>
 		private void encolaScript(string aScript)
 		{
-			if (DBExec == null)
-			{
-				DBExec = new System.Threading.Thread(new ThreadStart(this.execScripts));
-			}
-	
 			if (aScript.Length>0)
 			{
 				lock (this) 

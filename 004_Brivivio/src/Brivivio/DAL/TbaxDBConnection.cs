@@ -1255,22 +1255,16 @@ FROM	{0} loadTable (NOLOCK)
         {
             StringBuilder sbJSON = new StringBuilder();
             DataTable dt = aDataSet.Tables[aTblIdx];
-            string coma = string.Empty;
             sbJSON.Append(@"[");
-            for (int i = 0; i < 1; i++)
+            string com = string.Empty;
+            for (int j = 0; j < dt.Columns.Count; j++)
             {
-                string com = string.Empty;
-                sbJSON.Append(coma);
-                for (int j = 0; j < dt.Columns.Count; j++)
-                {
-                    DataColumn col = dt.Columns[j];
-                    sbJSON.Append(com + string.Format(@"
+                DataColumn col = dt.Columns[j];
+                sbJSON.Append(com + string.Format(@"
 {{ ""text"": ""{0}"", ""datafield"": ""{1}"", ""name"": ""{1}"", ""type"":""{2}"", ""align"": ""{3}"", ""cellsalign"":""{4}"", ""cellsformat"": ""{5}"", ""width"": {6}, ""resizable"": true }}
 "
         , getJSONColLabel(col), col.ColumnName, getJSONDataType(col), "center", getJSONCellAlign(col), getJSONCellFormat(col), getJSONCellWidth(col)));
-                    com = ", ";
-                }
-                coma = ",";
+                com = ", ";
             }
             sbJSON.Append(@"]");
             return sbJSON.ToString();

@@ -365,7 +365,6 @@ namespace Brivivio.foundation {
         private bool log2FileAlso;
         private int identLevel = 0;
         private string actualSang = string.Empty;
-        private string actualMsg = string.Empty;
         private bool logDebugMessages = true;
 
         public TbaxLogger() {

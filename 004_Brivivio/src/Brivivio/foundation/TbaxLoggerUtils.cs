@@ -96,10 +96,11 @@ namespace Brivivio.foundation {
     public void convertLogsFileInPathIntoSQLScript(string aPath) {
       string[] Entries =  Directory.GetFiles(aPath,"*.log");
       foreach (string Entry in Entries) {
+        string copy = aPath + "\\logs\\" + Path.GetFileName(Entry);
         // A file copied on an earlier run is already in the script.
-        if (File.Exists(aPath + "\\logs\\" + Path.GetFileName(Entry))) continue;
-        File.Copy(Entry, aPath + "\\logs\\" + Path.GetFileName(Entry));
-        convertLogFileIntoSQLScript(aPath + "\\logs\\" + Path.GetFileName(Entry));
+        if (File.Exists(copy)) continue;
+        File.Copy(Entry, copy);
+        convertLogFileIntoSQLScript(copy);
       }
     }
     
