@@ -89,8 +89,8 @@ namespace Brivivio.foundation
 
 			for (int i = 0; i < fileLines.Count; i++)
 			{
-				// The match is anywhere in the line, in any case, not only in the key.
-				if (fileLines[i].IndexOf(cCipherPrefix, StringComparison.InvariantCultureIgnoreCase) > -1)
+				// The match is anywhere in a line that holds "=", in any case, not only in the key.
+				if (fileLines[i].IndexOf('=') > -1 && fileLines[i].IndexOf(cCipherPrefix, StringComparison.InvariantCultureIgnoreCase) > -1)
 				{
 					string[] vals = fileLines[i].Split('=');
 					if (!sydanoCipher.isStrChipered(vals[1]))
@@ -104,7 +104,7 @@ namespace Brivivio.foundation
 						hubocambios = true;
 					}
 				}
-				else if (fileLines[i].IndexOf(cPathPrefix, StringComparison.InvariantCultureIgnoreCase) > -1)
+				else if (fileLines[i].IndexOf('=') > -1 && fileLines[i].IndexOf(cPathPrefix, StringComparison.InvariantCultureIgnoreCase) > -1)
 				{
 					string[] vals = fileLines[i].Split('=');
 					// Path lines are always rewritten and flagged, so the file is saved on every
@@ -141,6 +141,7 @@ namespace Brivivio.foundation
 		private void indexData(bool aJustSections)
 		{
 			string seccionActual = string.Empty;
+			sections.Clear();
 			for (int i = 0; i < data.Count; i++)
 			{
 				// Lines are lowercased for matching only; values are taken from the original line
@@ -172,7 +173,7 @@ namespace Brivivio.foundation
 					string key = getKey(seccionActual, s.Substring(0, idx).Trim());
 					// Keys are section and variable joined by "_", lowercased, e.g. "Formats" and
 					// "Date" give "formats_date".
-					string val = data[i].Substring(idx + 1, s.Length - idx - 1);
+					string val = data[i].Trim().Substring(idx + 1);
 					vars[key] = parseValue(val);
 				}
 			}
@@ -432,7 +433,7 @@ namespace Brivivio.foundation
 		{
 			aCmmt = aCmmt.Trim();
 			string s = aSectName.Trim().ToLower();
-			int pos = sydanoConvert.toInt32(secIdxs[s], -1);
+			int pos = secIdxs.ContainsKey(s) ? secIdxs[s] : -1;
 
 			if (pos > -1)
 			{
@@ -449,7 +450,8 @@ namespace Brivivio.foundation
 			else
 			{
 				data.Add(";" + aCmmt);
-				data.Add(aSectName);
+				data.Add("[" + aSectName.Trim() + "]");
+				indexData(true);
 			}
 		}
 
