@@ -54,6 +54,7 @@ namespace Bax.Tests
             var mp = new TbaxMacroParser();
             mp.setSettingsObj(settings("[App]\r\nName=Shop\r\n"));
             Assert.Equal("red", mp.replaceMacros("%%s.App.Color.red%%"));
+            Assert.Equal("--NO VALUE FOR MACRO: s.Color--", mp.replaceMacros("%%s.Color%%"));
         }
 
         [Fact]

@@ -399,7 +399,7 @@ namespace Brivivio.foundation {
         case "settings" :
           if (settingsObject == null)
             throw new TbaxException("NO SETTING OBJECT FOR MACRO: " + aMacroLowerCase);
-          string S = settingsObject.getString(parts[1],parts[2],null);
+          string S = parts.Length > 2 ? settingsObject.getString(parts[1],parts[2],null) : string.Empty;
           if (S.Length == 0) {
             if (partsOri.Length > 3) return partsOri[3];
             return null;
