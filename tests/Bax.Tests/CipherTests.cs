@@ -52,6 +52,7 @@ namespace Bax.Tests
             string c = sydanoString.compressString(s);
             Assert.True(c.Length < s.Length);
             Assert.Equal(s, sydanoString.decompressString(c));
+            Assert.Equal("ñandú", System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(sydanoString.str2Base64("ñandú"))));
         }
     }
 }

@@ -15,6 +15,8 @@ namespace Bax.Tests
             string s = "a<b>c<d>e";
             Assert.Equal("b", sydanoString.getToken(ref s, "<", ">"));
             Assert.Equal("ac<d>e", s);
+            string u = "a) (b)";
+            Assert.Equal("b", sydanoString.getToken(ref u, "(", ")"));
             Assert.Equal(new[] { "x", "yy", "z" }, sydanoString.split("x::yy::z", "::"));
             Assert.Equal(new[] { "", "a", "b" }, sydanoString.split(",a,b", ","));
             Assert.Equal("O''Brien", sydanoString.getStringSafeForSQL(" O'Brien "));

@@ -546,7 +546,7 @@ namespace Brivivio.foundation
 		{
 			string s = toString(aValue);
 			if (s.Length > 0) {
-				return Convert.ToBase64String(Encoding.ASCII.GetBytes(s));
+				return Convert.ToBase64String(Encoding.UTF8.GetBytes(s));
 			} else {
 				return string.Empty;
 			}
@@ -618,7 +618,7 @@ namespace Brivivio.foundation
 			if (string.IsNullOrEmpty(aDelim2)) {
 				endPos = res.Length;
 			} else {
-				endPos = res2.IndexOf(aDelim2);
+				endPos = res2.IndexOf(aDelim2, Math.Max(startPos, 0));
 			}
 
 			if (endPos > -1) {
