@@ -53,9 +53,13 @@ namespace Xp.Tests
             Assert.Equal("big world!", s);
             string t = "a <b>x</B> c";
             Assert.Equal("x", xpString.GetToken(ref t, "<b>", "</b>"));
+            string u = "a) (b)";
+            Assert.Equal("b", xpString.GetToken(ref u, "(", ")"));   // the closing delimiter after the opening one
+            Assert.Equal(new[] { "one two", "three" }, xpString.BreakInLines("one two three", 6).Cast<string>());
             Hashtable h = xpString.ToHashtable("a=1;b=x=y;novalue", ";");
             Assert.Equal(2, h.Count);
             Assert.Equal("x=y", h["b"]);
+            Assert.Equal("1", xpString.ToHashtable(";a=1", ";")["a"]);
             Assert.Equal("O''Brien", xpString.StringSafeForSQL(" O'Brien "));
             string v = "Año fiscal-2.0";
             xpString.GetStrAsValidVarName(ref v);
@@ -113,6 +117,7 @@ namespace Xp.Tests
             Assert.Equal(new[] { "a", "b", "c" }, xpString.Split("a::b::c", "::"));
             Assert.Equal(new[] { "a", "b", "" }, xpString.Split("a,b,", ","));
             Assert.Equal(new[] { "abc" }, xpString.Split("abc", ","));
+            Assert.Equal(new[] { "", "a", "b" }, xpString.Split(",a,b", ","));
         }
 
         [Fact]

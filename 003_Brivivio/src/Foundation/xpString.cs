@@ -385,7 +385,7 @@ namespace Brivivio.Foundation
 			if( Delim2 == "" )
 				d2 = strCopy.Length;
 			else
-				d2 = strCopyLow.IndexOf( Delim2 );
+				d2 = strCopyLow.IndexOf( Delim2, Math.Max(d1, 0) );
 			if( d2 > -1)
 			{
 				int l2 = Delim2.Length;
@@ -473,14 +473,14 @@ namespace Brivivio.Foundation
 			do
 			{
 				actual = str.IndexOf(aSep,start);
-				if(actual > 0)
+				if(actual > -1)
 					res[aCont] = str.Substring(start, actual-start);
 				else
 					res[aCont] = str.Substring(start);
 
 				start = actual + seplen;
 				aCont++;
-			} while( actual > 0 );
+			} while( actual > -1 );
 
 			return res;
 		}
@@ -508,7 +508,7 @@ namespace Brivivio.Foundation
 			do
 			{
 				actual = str.IndexOf(aSep,padd);
-				if(actual > 0)
+				if(actual > -1)
 					key = str.Substring(padd, actual-padd);
 				else
 					key = str.Substring(padd);
@@ -525,7 +525,7 @@ namespace Brivivio.Foundation
 						val=val.Replace("''","'").Replace("'","''");
 					res[key]=val;
 				}
-			} while( actual > 0 );
+			} while( actual > -1 );
 
 			return res;
 		}
