@@ -37,6 +37,15 @@ namespace XpData.Tests
         }
     }
 
+    public class TPersonHired : TPerson
+    {
+        public TPersonHired(TxpUser aUser, TxpDBConnection aCx) : base(aUser, aCx)
+        {
+            CreateAttribute("8", "Hired", "Hired", "Hired", "Hired", TiSmartType.Date, 0, "", TiRequired.No,
+                TiAllowDuplicity.Yes, TiVisible.Yes, TiReadOnly.No, TiNominal.No, TiFastLookup.No);
+        }
+    }
+
     // SQL Server is not on this host: the connection keeps what it would send (no server is
     // opened, so the SqlCommand fails and the class reports the error as it does on a server error).
     public sealed class TxpDBConnSQLServerOffline : TxpDBConnSQLServer
@@ -194,6 +203,21 @@ namespace XpData.Tests
             f.LoadFilterData(Path.Combine(root, "f.flt"));
             Assert.Equal("Mine", f.Name);
             Assert.StartsWith("Name:=:'Ana'~Gone:=:", f.GetForRebuildInIU());
+        }
+
+        [Fact]
+        public void X4_SavedFilter_DateCondition_SameSQLEachTime()
+        {
+            string root = XpEnv.StartApp(XpEnv.NewRoot());
+            TPersonHired p = new TPersonHired(XpEnv.NewUser(), new TxpDBConnSQLServerOffline());
+            File.WriteAllText(Path.Combine(root, "f.flt"), "Mine\n[Hired] > 2020-05-06");
+            p.ActiveFilter = new TxpFilter(p);
+            p.ActiveFilter.LoadFilterData(Path.Combine(root, "f.flt"));
+            string first;
+            xpApp.IsConsoleApp = false;   // a web page's class: its active filter is applied
+            try { p.CreateSQL(); first = p.SQL; p.CreateSQL(); } finally { xpApp.IsConsoleApp = true; }
+            Assert.Contains("(Person.Hired > '2020-05-06 00:00:00.000')", first);
+            Assert.Equal(first, p.SQL);   // the value is read as a date each time
         }
 
         [Fact]

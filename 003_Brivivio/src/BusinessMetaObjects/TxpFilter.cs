@@ -106,6 +106,7 @@ namespace Brivivio.BusinessMetaObjects {
         }
         public string GetAsWHERECondition() {
             string result = "";
+            string lValue = Value;
             if (this.IsCondition()) {
                 if (Oper.ToUpper() == "PARECIDO.A") {
                     result = "LIKE";
@@ -114,13 +115,13 @@ namespace Brivivio.BusinessMetaObjects {
                 }
                 if (Attr.SmartType != TiSmartType.Relational) {
                     if (Attr.SmartType == TiSmartType.Date || Attr.SmartType == TiSmartType.DateTime) {
-                       Value = Filter.TheClass.SQLBuilder.GetDateTime4SQL(xpDate.StringToDate(Value));
+                       lValue = Filter.TheClass.SQLBuilder.GetDateTime4SQL(xpDate.StringToDate(Value));
                     }
                     result = string.Format("({0}.{1} {2} {3})",
                                  Filter.TheClass.NameForCode,
                                  FieldName,
                                  result,
-                                 Value);
+                                 lValue);
                 } else {
                     result = string.Format("({0}.{1} {2} {3})",
                                  this.Attr.RelationalInstance.NameForCode,
