@@ -63,6 +63,26 @@ namespace XpData.Tests
         }
 
         [Fact]
+        public void X13_HTMLReport_OfAClass_InATemplateSubfolder()
+        {
+            TxpDBConnection cx = XpEnv.StartWithTable("xpdata_person", "s_RowNo INT, Id INT, Name VARCHAR(40), Region VARCHAR(20), Year INT, Amount DOUBLE, CountryId INT",
+                "(1, 1, 'Ana', 'North', 2020, 1.5, 3), (2, 2, 'Bea', 'South', 2021, 2, 3)");
+            TPerson p = new TPerson(XpEnv.NewUser(), cx);
+            p.TheDataSet = cx.LoadDataSet("SELECT Name FROM xpdata_person ORDER BY Name");
+            p.DontLoadDataSetInNextCall = true;   // its rows are read here: the class's own SELECT is T-SQL
+            string t = XpEnv.Dir(xpApp.PathExtras, "people");
+            XpEnv.Dir(t, "CommonDesignFiles");
+            File.WriteAllText(t + "CommonDesignFiles/report.css", "i { color: red }");
+            File.WriteAllText(t + "reportBase.htm", "%%InsertReportCSS%%%%DetailFormat%%");
+            File.WriteAllText(t + "reportIni.htm", "");
+            File.WriteAllText(t + "reportDetails.htm", "%%ForEach:Person%%\n<i>%%Person.Name%%</i>\n%%EndForEach%%");
+            TxpHTMLReportBuilder builder = new TxpHTMLReportBuilder("People", "people", p);
+            Assert.True(builder.CreateReport());
+            Assert.Contains("i { color: red }", builder.ReportContent);   // the common design file
+            Assert.Contains("<i>Ana</i><i>Bea</i>", builder.ReportContent);
+        }
+
+        [Fact]
         public void X13_DataSetSQL_QuotedFieldValueWithApostrophe()
         {
             TxpUser user = StartWithStaff();

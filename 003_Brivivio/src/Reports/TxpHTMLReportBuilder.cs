@@ -99,10 +99,10 @@ namespace Brivivio.Reports
         {
             ReportTitle = aReportTitle;
             TheUser = aClass.TheUser;
-            // The template folder is not given a trailing separator here, so file names are joined
-            // with a leading backslash.
-            _TemplateDir = xpApp.PathExtras + aTemplateDir;
-            _fnBase = _TemplateDir + @"\report";
+            // The template folder gets a trailing separator, as PathReportsFiles has, so file and
+            // folder names are joined to it directly.
+            _TemplateDir = xpApp.PathExtras + aTemplateDir + @"\";
+            _fnBase = _TemplateDir + "report";
             _VirtualPath = xpApp.PathExtrasVirtual + aTemplateDir + "/";
             _TheClass = aClass;
             _MasterPKValue = aClass.PK.GetPKValueSepBy();
@@ -120,8 +120,8 @@ namespace Brivivio.Reports
             ReportTitle = aReportTitle;
             TheUser = aUser;
             DBCx = aDBCx;
-            _TemplateDir = xpApp.PathExtras + aTemplateDir;
-            _fnBase = _TemplateDir + @"\report";
+            _TemplateDir = xpApp.PathExtras + aTemplateDir + @"\";
+            _fnBase = _TemplateDir + "report";
             _VirtualPath = xpApp.PathExtrasVirtual + aTemplateDir + "/";
             MacroParser = new TxpMacroParser(this);
         }

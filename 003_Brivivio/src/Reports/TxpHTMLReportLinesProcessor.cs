@@ -222,9 +222,9 @@ namespace Brivivio.Reports
         }
 
         /// <summary>
-        /// The same body is replayed once per row, from the class data or the declared dataset. The
-        /// macros themselves must read the current row, since nothing is passed per iteration. A
-        /// name matching both sources is output twice.
+        /// The same body is replayed once per row, from the class data or the declared dataset. Each
+        /// class row is loaded into the class's attributes first, and a dataset's macros read its
+        /// current row. A name matching both sources is output twice.
         /// </summary>
         public void ProcessLinesToGenerateOutput()
         {
@@ -240,6 +240,7 @@ namespace Brivivio.Reports
                 lDataClass.LoadDataSet(w);
                 foreach (DataRow r in lDataClass.TheDataSet.Tables[0].Rows)
                 {
+                    lDataClass.FillAttrsWithDataRow(lDataClass.TheDataSet, r);
                     hrp.ProcessLines();
                 }
             }
