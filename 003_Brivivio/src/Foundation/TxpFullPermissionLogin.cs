@@ -18,15 +18,17 @@ namespace Brivivio.Foundation
         private const int LOGON32_PROVIDER_WINNT40 = 2;
         private const int LOGON32_PROVIDER_WINNT50 = 3;
         /// <summary>
-        /// Static, so one impersonation context is shared by every instance and thread.
+        /// One impersonation context per thread, as Windows impersonates each thread apart.
         /// </summary>
+        [ThreadStatic]
         private static WindowsImpersonationContext TheContext;
 
         #region Meober variables
         /// <summary>
-        /// Per-instance nesting count, whereas the context it guards is static.
+        /// Nesting count of this thread's context.
         /// </summary>
-        int Count = 0;
+        [ThreadStatic]
+        static int Count;
         #endregion
 
         #region External methods
