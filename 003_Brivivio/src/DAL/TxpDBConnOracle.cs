@@ -22,6 +22,10 @@ namespace Brivivio.DAL
 		/// SetSQLText, ExecSQL(), ExecSP and GetParamValue require that one of them ran first.
 		/// </summary>
 		protected OracleCommand SQLCmd;
+		/// <summary>
+		/// Transaction started by BeginTran and ended by Commit or Rollback.
+		/// </summary>
+		protected OracleTransaction SQLTran;
 		protected OracleDataReader SQLDR = null;
 		protected string SQLForDataReader = String.Empty;
 
@@ -480,18 +484,15 @@ namespace Brivivio.DAL
 		}
 		
 		/// <summary>
-		/// Each call opens and closes the connection again around its statement.
+		/// Oracle has no statement that begins a transaction: it is started on the connection.
+		/// Each call opens and closes the connection again around it.
 		/// </summary>
 		public override void BeginTran()
 		{
-			OracleCommand Cmd = new OracleCommand();
-			Cmd.Connection = DBConn;
-			Cmd.CommandType = CommandType.Text;
-			Cmd.CommandText = "BEGIN TRAN";
 			try
 			{
 				this.Open();
-				Cmd.ExecuteNonQuery();
+				SQLTran = DBConn.BeginTransaction();
 			}
 			finally
 			{
@@ -501,14 +502,10 @@ namespace Brivivio.DAL
 		
 		public override void Commit()
 		{
-			OracleCommand Cmd = new OracleCommand();
-			Cmd.Connection = DBConn;
-			Cmd.CommandType = CommandType.Text;
-			Cmd.CommandText = "COMMIT";
 			try
 			{
 				this.Open();
-				Cmd.ExecuteNonQuery();
+				SQLTran.Commit();
 			}
 			finally
 			{
@@ -518,14 +515,10 @@ namespace Brivivio.DAL
 
 		public override void Rollback()
 		{
-			OracleCommand Cmd = new OracleCommand();
-			Cmd.Connection = DBConn;
-			Cmd.CommandType = CommandType.Text;
-			Cmd.CommandText = "ROLLBACK";
 			try
 			{
 				this.Open();
-				Cmd.ExecuteNonQuery();
+				SQLTran.Rollback();
 			}
 			finally
 			{
