@@ -638,6 +638,7 @@ namespace Brivivio.DTS
 				catch(Exception ex)
 				{
 					TheUser.LogError("Error searching columns: "+ex.Message);
+					throw;
 				}	
 			}
 		}
